@@ -1,0 +1,9 @@
+using GBTHelper.Core;
+using WordBridge;
+
+namespace GBTHelper.Core
+{
+    internal sealed partial class DocSnapshot
+    {
+    }
+}

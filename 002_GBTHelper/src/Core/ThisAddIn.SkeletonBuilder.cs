@@ -1,0 +1,8 @@
+using Word = Microsoft.Office.Interop.Word;
+
+namespace GBTHelper.Core
+{
+    internal static partial class SkeletonBuilder
+    {
+    }
+}

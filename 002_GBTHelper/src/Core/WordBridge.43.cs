@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Forms;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace GBTHelper.Core
+{
+    internal static class WordBridge
+    {
+        private static object FindCoverPublisherTable(object doc)
+        {
+            object result = null;
+            int num = (int)((dynamic)doc).Tables.Count;
+            // Word collections are 1-based, so this runs from 1 through Count inclusive.
+            for (int i = 1; i <= num; i++)
+            {
+                // A table that throws is skipped, and the scan goes on.
+                try
+                {
+                    object obj = ((dynamic)doc).Tables[i];
+                    if ((int)((dynamic)obj).Range.Information(2) == 1)
+                    {
+                        // A later match overwrites an earlier one, so the last matching table is
+                        // returned.
+                        result = obj;
+                    }
+                }
+                catch
+                {
+                }
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using GBTHelper.Core;
+
+namespace GBTHelper.Diagnostics {
+    internal static partial class InteractionLab {
+        
+        private sealed partial class dx
+        {
+            internal string azz()
+            {
+                // EndKey(6) moves the selection to the document end, so the sample formula is
+                // always appended after existing content.
+                app.Selection.EndKey(6);
+                dynamic selection = app.Selection;
+                selection.TypeParagraph();
+                selection.OMaths.Add(selection.Range);
+                selection.TypeText("x+1");
+                string anr;
+                bool flag = WordBridge.InsertFormulaNumber(out anr);
+                // Fields are counted after numbering, so the reported count includes any field the
+                // number insertion added.
+                int num = Convert.ToInt32(doc.Fields.Count);
+                if (!flag)
+                {
+                    // On failure anr carries the error text.
+                    return "✗ " + anr;
+                }
+                return "✔ 域数 " + num + "：" + anr;
+            }
+
+            internal string baa()
+            {
+                app.Selection.EndKey(6);
+                string anr = null;
+                return (WordBridge.InsertEndLine(doc, out anr) ? "✔ " : "✗ ") + anr;
+            }
+        }
+    }
+}

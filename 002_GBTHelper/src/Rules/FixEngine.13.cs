@@ -1,0 +1,9 @@
+namespace GBTHelper.Rules
+{
+    /// <summary>
+    /// Static holder with no members so far.
+    /// </summary>
+    internal static class FixEngine
+    {
+    }
+}
