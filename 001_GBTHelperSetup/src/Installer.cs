@@ -2,6 +2,15 @@ using System;
 
 namespace GBTHelper.Setup
 {
+    internal enum StepState
+    {
+        Pending,
+        Running,
+        Done,
+        Failed,
+        Skipped
+    }
+
     internal sealed class StepEvent
     {
         public int Index;

@@ -8,9 +8,6 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Word;
 using GBTHelper.Core;
 using GBTHelper.Diagnostics;
-using GBTHelper.Author;
-using GBTHelper.Checks;
-using GBTHelper.Fix;
 using GBTHelper.Ui;
 using GBTHelper.Rules;
 

@@ -7,7 +7,6 @@ using GBTHelper.Ui;
 
 namespace GBTHelper
 {
-    [ComVisible(true)]
     public partial class GBTHelperRibbon : Microsoft.Office.Core.IRibbonExtensibility
     {
         /// <summary>

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using GBTHelper.Core;
-using GBTHelper.Export;
 using GBTHelper.Rules;
 using GBTHelper.Ui;
 using GBTHelper.Update;

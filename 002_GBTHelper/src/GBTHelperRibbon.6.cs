@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using GBTHelper.Core;
-using GBTHelper.Fixes;
 using GBTHelper.Rules;
 using GBTHelper.Ui;
 

@@ -3,7 +3,7 @@ using Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Core
 {
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         private static int CaptionSlotParagraph(object doc, object sel, object table)
         {

@@ -1,5 +1,4 @@
 using GBTHelper.Core;
-using WordBridge;
 
 namespace GBTHelper.Core
 {

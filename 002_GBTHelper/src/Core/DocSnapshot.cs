@@ -5,11 +5,6 @@ namespace GBTHelper.Core
     internal sealed partial class DocSnapshot
     {
         public int TotalParagraphs;
-        public int SectionCount;
-        public bool FurnitureCaptured;
-        public int TocFieldCount;
-        public const string StylePrefix = "GBalritro_";
-        private const string MathFontName = "Cambria Math";
 
         public static bool HasEdgeWhitespace(string text) {
             // Null or empty text has no edge, so it reports no whitespace.

@@ -43,13 +43,13 @@ namespace GBTHelper.Core
                 doc.Range(0, 0).FormattedText = coverRange.FormattedText;
 
                 parasAfter = (int)doc.Paragraphs.Count;
-                Core.Diag.Log(string.Format("SkeletonBuilder：已照搬「{0}」模板封面 {1} 段（文档节数 {2} → {3}）",
+                Diag.Log(string.Format("SkeletonBuilder：已照搬「{0}」模板封面 {1} 段（文档节数 {2} → {3}）",
                     info.DisplayName, coverParaCount, userSectionsBefore, (int)doc.Sections.Count));
             }
             catch (Exception ex)
             {
                 message = "复制模板封面失败：" + ex.Message;
-                Core.Diag.Log("SkeletonBuilder：" + message);
+                Diag.Log("SkeletonBuilder：" + message);
                 return false;
             }
             finally

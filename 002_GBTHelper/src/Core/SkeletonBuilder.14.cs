@@ -2,7 +2,7 @@ using System;
 
 namespace GBTHelper.Core
 {
-    internal static class SkeletonBuilder
+    internal static partial class SkeletonBuilder
     {
         private static float[] ReadPageSetup(object doc)
         {

@@ -1,5 +1,4 @@
 using GBTHelper.Core;
-using GBTHelper.UI;
 using System.IO.Compression;
 using System.Windows.Forms;
 using Microsoft.Office.Tools.Word;

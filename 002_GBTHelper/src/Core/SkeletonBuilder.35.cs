@@ -6,7 +6,7 @@ namespace GBTHelper.Core
     /// Builds the confirmation text shown before a section is deleted; it only reads the document
     /// and never changes it.
     /// </summary>
-    internal static class SkeletonBuilder
+    internal static partial class SkeletonBuilder
     {
         /// <summary>求本次会删除的页名与页码范围（不含重编号/清空）。</summary>
         public static bool DescribePageDeletion(

@@ -5,7 +5,7 @@ namespace GBTHelper.Core
     /// <summary>
     /// 骨架构建核心
     /// </summary>
-    internal static class SkeletonBuilder
+    internal static partial class SkeletonBuilder
     {
         /// <summary>
         /// Returns the 1-based index of the first paragraph whose trimmed text equals title exactly

@@ -6,7 +6,7 @@ namespace GBTHelper.Core
     /// <summary>
     /// 轮廓后端：批量渲染 GBT_原版模板专用样式（桥接文档用）
     /// </summary>
-    internal static class SkeletonBuilder
+    internal static partial class SkeletonBuilder
     {
         // ========== 构建文档轮廓（专用样式分层版） ==========
 

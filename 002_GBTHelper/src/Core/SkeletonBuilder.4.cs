@@ -6,7 +6,7 @@ namespace GBTHelper.Core
     /// Cover edits for the skeleton; every failure is logged to Diag and swallowed, so callers
     /// never see an exception.
     /// </summary>
-    internal static class SkeletonBuilder
+    internal static partial class SkeletonBuilder
     {
         private static readonly char[] Digits = new[]
         {

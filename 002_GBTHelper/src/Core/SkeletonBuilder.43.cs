@@ -48,6 +48,5 @@ namespace GBTHelper.Core
             ""
         };
 
-        private static readonly char[] Digits = "0123456789".ToCharArray();
     }
 }

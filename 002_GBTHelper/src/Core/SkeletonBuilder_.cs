@@ -3,7 +3,6 @@ using System.IO.Compression;
 using WordTools = Microsoft.Office.Tools.Word;
 using GBTHelper.Rules;
 
-using GBTHelper.Models;
 
 namespace GBTHelper.Core
 {

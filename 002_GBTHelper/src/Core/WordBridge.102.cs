@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using My.Data;
 
 namespace GBTHelper.Core {
     internal static partial class WordBridge {

@@ -11,7 +11,7 @@ namespace GBTHelper.Core
     /// 
     /// 约束：绝不弹窗打断（导出/切换过程必须透明）；失败路径只记日志、静默继续。
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         /// <summary>
         /// 将刚新建的文档固化为 Word 的“真实操作文档”。

@@ -1,6 +1,4 @@
 using System;
-using WdLine = Microsoft.Office.Interop.Word.WdLine;
-using WdCollapse = Microsoft.Office.Interop.Word.WdCollapse;
 using WdUnderline = Microsoft.Office.Interop.Word.WdUnderline;
 using System.IO.Compression;
 using System.Windows.Forms;

@@ -5,7 +5,7 @@ namespace GBTHelper.Core
     /// <summary>
     /// 通过 Word COM 对象（动态调用）处理终结线相关操作。
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         /// <summary>
         /// 从文档末尾向前扫描最多 9 个段落，返回第一个内容为空且带下边框的段落序号；

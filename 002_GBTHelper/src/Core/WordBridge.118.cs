@@ -9,7 +9,6 @@ namespace GBTHelper.Core
     {
         /// <summary>Word 在域更新失败（如引用的样式在文档里不存在）时把"错误!文档中没有指定样式的文字。"写到落地文本。
         /// 本工具据此识别残留落地文本，并替换成标准化文案。</summary>
-        public const string StyleRefErrorText = "错误!文档中没有指定样式的文字。";
 
         /// <summary>
         /// 写入闸门占位（静默模式）。只检测保护状态并记日志，

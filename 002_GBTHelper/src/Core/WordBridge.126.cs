@@ -6,10 +6,8 @@ namespace GBTHelper.Core
     /// 跨版本 Word COM 桥接：编译期解析整型参数，避开后期绑定
     /// "disp_id=85 interface=_Global flags=Method|MethodInvoke" 方法服务器无响应故障。
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
-        /// <summary>取当前 Word 应用程序对象（委托现有 ActiveThisDocument）。</summary>
-        public static dynamic Application => ThisAddIn.ActiveThisDocument.Application;
 
         /// <summary>选中指定段落（编译期整型参数）。</summary>
         public static bool SelectParagraph(dynamic doc, int paragraphNumber)

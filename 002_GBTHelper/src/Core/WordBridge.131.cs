@@ -31,7 +31,6 @@ namespace GBTHelper.Core
         /// <summary>
         /// Ordinal comparison, so style names that differ only in case are tracked separately.
         /// </summary>
-        private static readonly HashSet<string> StyleTabCleanupAttempted = new HashSet<string>(StringComparer.Ordinal);
 
         private static int _plannedLayoutPara = -1;
 

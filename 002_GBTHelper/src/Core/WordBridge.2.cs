@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using GBTHelper.Validation;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Core

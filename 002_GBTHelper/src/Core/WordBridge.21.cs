@@ -1,5 +1,4 @@
 using System;
-using GBTHelper.Models;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Core

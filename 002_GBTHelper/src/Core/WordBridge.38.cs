@@ -1,5 +1,4 @@
 using System;
-using GBTHelper.Document;
 
 namespace GBTHelper.Core
 {

@@ -8,7 +8,7 @@ namespace GBTHelper.Core
     /// 这里集中处理，避免项目大量出现 (Word.xxx) dynamic 强转编译报错。
     /// 这是 VSTO 工程的已知坑，用中间桥形成"一次兼容，全工程可用"。
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         /// <summary>
         /// 取段落的下一段。

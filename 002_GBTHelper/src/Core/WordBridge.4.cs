@@ -7,9 +7,8 @@ namespace GBTHelper.Core
     /// <summary>
     /// 与 Word 文档交互的辅助方法（通过 dynamic 调用 Word 的 COM 对象）。
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
-        private const string Prefix = "GBalritro_";
 
         // ---------------------------------------------------------------- 样式
 

@@ -6,10 +6,8 @@ namespace GBTHelper.Core
     /// 对 Microsoft.Office.Interop.Word 的 late-binding 薄包装，
     /// 避免直接引用那个沉重的 Interop 程序集。
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
-        public static dynamic Application => Globals.ThisAddIn.Application;
-
         /// <summary>
         /// 批量格式化块提交后调用：关掉 Word 自身的「段落标记 / 裁剪标记 / 文字边界 / 表格虚框」显示。
         ///

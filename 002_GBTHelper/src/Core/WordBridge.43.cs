@@ -4,7 +4,7 @@ using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Core
 {
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         private static object FindCoverPublisherTable(object doc)
         {

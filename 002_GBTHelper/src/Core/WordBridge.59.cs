@@ -105,7 +105,7 @@ namespace GBTHelper.Core
                 catch (Exception ex)
                 {
                     message = "表编号失败：" + ex.Message;
-                    Ui.Diag.Log("WordBridge：" + message);
+                    Diag.Log("WordBridge：" + message);
                     return false;
                 }
             }

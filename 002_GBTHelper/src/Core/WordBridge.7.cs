@@ -1,9 +1,8 @@
 using System;
-using GBTHelper.Utils;
 
 namespace GBTHelper.Core
 {
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         /// <summary>
         /// 归一化样式的自动编号缩进参数。

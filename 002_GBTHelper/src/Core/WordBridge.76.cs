@@ -1,5 +1,4 @@
 using System;
-using GBTHelper.Utils; 
 using System.Collections.Generic;
 using System.Runtime.CompilerServices; 
 

@@ -11,7 +11,7 @@ using WordRange = Microsoft.Office.Interop.Word.Range;
 using WordParagraph = Microsoft.Office.Interop.Word.Paragraph;
 using Office = Microsoft.Office.Core;
 using WordRectangle = Microsoft.Office.Interop.Word.Rectangle;
-using WdPageOrientation = Microsoft.Office.Interop.Word.WdPageOrientation;
+using WdPageOrientation = Microsoft.Office.Interop.Word.WdOrientation;
 using WdInformation = Microsoft.Office.Interop.Word.WdInformation;
 using Microsoft.Win32;
 

@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools.Word;
-using Excel = Microsoft.Office.Interop.Excel;
 using Font = Microsoft.Office.Interop.Word.Font;
 using Style = Microsoft.Office.Interop.Word.Style;
 using VbTriState = Microsoft.Office.Core.MsoTriState;
@@ -16,7 +15,7 @@ using WdWord = Microsoft.Office.Interop.Word.WdBuiltinStyle;
 namespace GBTHelper.Core
 {
     /// <summary>Word 互操作桥接器。</summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         /// <summary>
         /// Logs shape counts for the body and each section's main and first-page headers and

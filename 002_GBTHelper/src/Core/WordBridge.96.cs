@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Word = Microsoft.Office.Interop.Word;
-using GBTHelper.Core.Word;
 using stdole;
 
 namespace GBTHelper.Core

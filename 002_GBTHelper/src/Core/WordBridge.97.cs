@@ -7,7 +7,7 @@ namespace GBTHelper.Core
     /// Static bridge to Word over late-bound COM; failures are written to Diag.Log, never thrown to
     /// the caller.
     /// </summary>
-    internal static class WordBridge
+    internal static partial class WordBridge
     {
         private static void WriteStandardHeader(dynamic story, bool evenPage)
         {

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace GBTHelper.Diagnostics
 {
-    internal static class AllButtonsLab
+    internal static partial class AllButtonsLab
     {
         private static void EnsureLabDoc(object app, object doc, int baseDocs)
         {

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using GBTHelper.Core;
-using GBTHelper.Tools;
-using GBTHelper.Tools.Advanced;
 
 namespace GBTHelper.Diagnostics
 {

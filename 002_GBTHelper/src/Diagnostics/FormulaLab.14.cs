@@ -1,7 +1,7 @@
 using System;
 namespace GBTHelper.Diagnostics
 {
-    internal static class FormulaLab
+    internal static partial class FormulaLab
     {
         private static string ParaText(dynamic doc, int index)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.IO.Compression;
 using GBTHelper.Core;
-using GBTHelper.Services;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics

@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using Microsoft.Office.Interop.Word;
 using WordApp = Microsoft.Office.Interop.Word.Application;
 using GBTHelper.Core;
-using GBTHelper.CrossReference;
-using GBTHelper.FormulaNumbering;
-using GBTHelper.Report;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics

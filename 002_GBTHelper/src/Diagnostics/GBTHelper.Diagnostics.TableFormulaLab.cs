@@ -1,7 +1,7 @@
 using System;
 namespace GBTHelper.Diagnostics
 {
-    internal static class TableFormulaLab
+    internal static partial class TableFormulaLab
     {
         /// <summary>
         /// Returns a diagnostic string for paragraph index of doc; Word paragraph collections are

@@ -10,7 +10,7 @@ using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics
 {
-    internal static class InteractionLab
+    internal static partial class InteractionLab
     {
         private static void ReportSections(dynamic doc, StringBuilder report, string title)
         {

@@ -5,7 +5,7 @@ using GBTHelper.Core;
 
 namespace GBTHelper.Diagnostics
 {
-    internal static class InteractionLab
+    internal static partial class InteractionLab
     {
         /// <summary>
         /// Returns the new line's paragraph index, or -1 when any step throws.

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using GBTHelper.Core;
 using GBTHelper.Diagnostics;
-using GBTHelper.Utils;
 
 namespace GBTHelper.Diagnostics
 {

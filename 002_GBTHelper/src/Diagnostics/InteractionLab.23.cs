@@ -8,10 +8,9 @@ using Microsoft.Office.Tools.Ribbon;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Word = Microsoft.Office.Interop.Word;
 using ContainerDepthSkipTuple = System.ValueTuple<bool, int?, int?, int?>;
-using RangeCollectionContext = System.ValueTuple<Microsoft.Office.Interop.Word.Document, GBTHelper.FigureTableRenumberer.NeighborhoodKind, string, string, string, string, string, bool, int?, int?, bool?, int, bool?, bool>;
 
 namespace GBTHelper.Diagnostics {
-    internal static class InteractionLab {
+    internal static partial class InteractionLab {
         private static bool NumberInsideMath(object doc, int paragraphNumber) {
             try {
                 string raw = System.Convert.ToString(((dynamic)doc).Paragraphs[paragraphNumber].Range.WordOpenXML) ?? string.Empty;

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using GBTHelper.Core;
-using GBTHelper.UI;
 
 namespace GBTHelper.Diagnostics
 {

@@ -2,7 +2,7 @@ using System;
 
 namespace GBTHelper.Diagnostics
 {
-    internal static class InteractionLab
+    internal static partial class InteractionLab
     {
         private static int OmCount(object doc)
         {

@@ -1,6 +1,4 @@
 using System;
-using GBTHelper.Configuration;
-using GBTHelper.Helpers.Writers;
 
 namespace GBTHelper.Diagnostics
 {

@@ -5,7 +5,6 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using GBTHelper.Core;
-using GBTHelper.UI;
 using word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using GBTHelper.Core;
-using GBTHelper.Layout;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics

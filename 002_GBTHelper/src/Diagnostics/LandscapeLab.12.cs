@@ -2,7 +2,6 @@ using System;
 using System.Text;
 
 using GBTHelper.Rules;
-using GBTHelper.Zhihuishu;
 
 namespace GBTHelper.Diagnostics
 {
@@ -17,7 +16,6 @@ namespace GBTHelper.Diagnostics
     /// </summary>
     internal static partial class LandscapeLab
     {
-        private const string BoxPrefix = "GBTHelper横排书眉页码";
 
         /// <summary>体检 → AutoFix → 二次体检，端到端验证。返回失败项数。</summary>
         private static int ProbeCheckEngineClosure(dynamic doc, StringBuilder report)

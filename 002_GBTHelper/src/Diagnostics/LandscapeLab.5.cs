@@ -1,5 +1,4 @@
 using System;
-using GBTHelper.Services;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Word;
 using Word = Microsoft.Office.Interop.Word;

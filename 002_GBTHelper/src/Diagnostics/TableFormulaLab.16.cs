@@ -7,7 +7,7 @@ namespace GBTHelper.Diagnostics
     /// Each check swallows COM and late-binding failures and returns a fixed answer, so a broken
     /// table yields "n/a" or false rather than an exception.
     /// </summary>
-    internal static class TableFormulaLab
+    internal static partial class TableFormulaLab
     {
         private static string BorderOne(dynamic borders, int edge)
         {

@@ -2,7 +2,7 @@ using System;
 
 namespace GBTHelper.Diagnostics
 {
-    internal static class TableFormulaLab
+    internal static partial class TableFormulaLab
     {
         /// <summary>返回表格几处边框线宽(wdLineWidth)的诊断文字;读取失败的项显示为"?"。</summary>
         private static string InsideLineInfo(dynamic table)

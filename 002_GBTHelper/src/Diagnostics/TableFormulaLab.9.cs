@@ -2,10 +2,6 @@ using System;
 using GBTHelper.Core;
 using System.IO.Compression;
 using System.Windows.Forms;
-using Word = GBTHelper.Core.Word;
-using Xl = GBTHelper.Core.Excel;
-using GBTHelper.Forms;
-using GBTHelper.Services;
 
 namespace GBTHelper.Diagnostics
 {
@@ -34,7 +30,7 @@ namespace GBTHelper.Diagnostics
                     if (t.Length > 0) return i;
                 }
             }
-            catch (Exception ex) { Core.Diag.Log("静默忽略 [TableFormulaLab.cs:545 未注明原因]：" + ex.Message); }
+            catch (Exception ex) { Diag.Log("静默忽略 [TableFormulaLab.cs:545 未注明原因]：" + ex.Message); }
             // -1 means no non-blank paragraph was found in range, or the lookup failed.
             return -1;
         }

@@ -4,7 +4,7 @@ using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics
 {
-    internal static class InteractionLab
+    internal static partial class InteractionLab
     {
         private static int CurrentParagraphIndex(dynamic app, dynamic doc)
         {

@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using GBTHelper.Core;
-using GBTHelper.Modules.TableFigureNote;
-using GBTHelper.Modules.BracketUnify;
-using GBTHelper.Modules.Terminology;
-using GBTHelper.Modules.TaskList;
 using MsWord = Microsoft.Office.Interop.Word;
 using Forms   = System.Windows.Forms;
 

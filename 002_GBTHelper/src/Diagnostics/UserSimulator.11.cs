@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using GBTHelper.Core;
-using GBTHelper.Transform;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Diagnostics

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using GBTHelper.Core;
-using GBTHelper.Core.WordBridge;
+using static GBTHelper.Core.WordBridge;
 
 namespace GBTHelper.Rules
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GBTHelper.Core;
-using GBTHelper.Core.WordBridge;
+using static GBTHelper.Core.WordBridge;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Rules

@@ -3,7 +3,7 @@ namespace GBTHelper.Rules
     /// <summary>
     /// Static holder with no members so far.
     /// </summary>
-    internal static class FixEngine
+    internal static partial class FixEngine
     {
     }
 }

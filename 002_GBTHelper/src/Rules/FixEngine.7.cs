@@ -1,6 +1,5 @@
 using System;
 using GBTHelper.Core;
-using GBTHelper.Infrastructure;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace GBTHelper.Rules

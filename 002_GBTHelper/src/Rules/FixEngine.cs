@@ -3,7 +3,7 @@ using GBTHelper.Core;
 
 namespace GBTHelper.Rules
 {
-    internal static class FixEngine
+    internal static partial class FixEngine
     {
         /// <summary>
         /// 引擎侧的重定位搜索半径。当行数在校验窗口内变了（比如检查完有人又
