@@ -7,14 +7,28 @@ namespace Microsoft.Office.Tools
     /// <summary>Base of a VSTO add-in: the host sets Application, raises Startup and asks for the ribbon.</summary>
     public abstract class AddInBase
     {
+        private object _host;
+
         public event EventHandler Startup;
         public event EventHandler Shutdown;
 
-        protected virtual object RequestService(Guid serviceGuid) { return null; }
+        /// <summary>The add-in's own start-up code (VSTO's generated Initialize) takes its host items here.</summary>
+        protected virtual void Initialize() { }
+
+        protected T GetHostItem<T>(Type type, string primaryCookie) { return (T)_host; }
 
         protected virtual Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject() { return null; }
 
-        /// <summary>What the VSTO loader calls to take the add-in's ribbon.</summary>
+        // ---- what the loader (stubs/Word) calls, in this order ----
+
+        /// <summary>Hand the add-in its host application.</summary>
+        public void Load(object hostApplication)
+        {
+            _host = hostApplication;
+            Initialize();
+        }
+
+        /// <summary>Take the add-in's ribbon.</summary>
         public Microsoft.Office.Core.IRibbonExtensibility GetRibbon() { return CreateRibbonExtensibilityObject(); }
 
         public void RaiseStartup() { if (Startup != null) Startup(this, EventArgs.Empty); }

@@ -213,7 +213,7 @@ namespace GBTHelper.Core
             }
 
             snapshot.BuildContexts();
-            CaptureFurniture(snapshot, document);
+            snapshot.CaptureFurniture(document);
             return snapshot;
         }
     }

@@ -64,7 +64,7 @@ namespace GBTHelper.Core
         public static bool InsertPage(dynamic doc, string kind, out string message)
         {
             // The null argument passes no extra option for this kind of page.
-            return WordBridge.InsertPage(doc, kind, null, out message);
+            return InsertPage(doc, kind, null, out message);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace GBTHelper.Core
         {
             // An existing title paragraph in this style counts as success, so running the builder
             // twice leaves one contents page and keeps the message set by AlreadyExists.
-            if (WordBridge.AlreadyExists(doc, "GBalritro_目录标题", "目次页", out message))
+            if (AlreadyExists(doc, "GBalritro_目录标题", "目次页", out message))
             {
                 return true;
             }
@@ -33,7 +33,7 @@ namespace GBTHelper.Core
 
             // Rank 1 places the block right after the cover; the foreword uses rank 2 so it lands
             // after the contents page.
-            int anchor = WordBridge.AnchorForRank(doc, 1);
+            int anchor = AnchorForRank(doc, 1);
             int inserted = WordBridge.InsertBlockBefore(doc, anchor, block);
             if (inserted <= 0)
             {
@@ -43,13 +43,13 @@ namespace GBTHelper.Core
 
             // The second break goes at anchor + inserted, the first paragraph after the new block,
             // so both breaks use the anchor as it stood before insertion.
-            WordBridge.BreakBeforeIfNeeded(doc, anchor);          // 目次标题段落之前（与封面分隔）
-            WordBridge.BreakBeforeIfNeeded(doc, anchor + inserted); // 目次占位段落之后（与前言页分隔）
+            BreakBeforeIfNeeded(doc, anchor);          // 目次标题段落之前（与封面分隔）
+            BreakBeforeIfNeeded(doc, anchor + inserted); // 目次占位段落之后（与前言页分隔）
 
             var report = new SkeletonReport();
             // A failed field insert is reported through the message only; the page itself stays
             // and the method still returns true.
-            FieldWriter.InsertTocField(doc, report);
+            InsertTocField(doc, report);
 
             message = "已在封面之后生成目次页" + (report.TocFieldInserted ? "，并插入了真实的目录域（右键「更新域」即可刷新页码）。"
                                                                     : "。目录域插入失败，可手工插入目录或在「引用 — 目录」里生成。");
@@ -61,7 +61,7 @@ namespace GBTHelper.Core
         /// </summary>
         private static bool InsertForewordPage(dynamic doc, out string message)
         {
-            if (WordBridge.AlreadyExists(doc, "GBalritro_前言、引言标题", "前言页", out message))
+            if (AlreadyExists(doc, "GBalritro_前言、引言标题", "前言页", out message))
             {
                 return true;
             }
@@ -73,7 +73,7 @@ namespace GBTHelper.Core
                 block.Add(new ParagraphSeed(line, "GBalritro_标准正文"));
             }
 
-            int anchor = WordBridge.AnchorForRank(doc, 2);
+            int anchor = AnchorForRank(doc, 2);
             int inserted = WordBridge.InsertBlockBefore(doc, anchor, block);
             if (inserted <= 0)
             {
@@ -81,8 +81,8 @@ namespace GBTHelper.Core
                 return false;
             }
 
-            WordBridge.BreakBeforeIfNeeded(doc, anchor);          // 前言标题段落之前（与目次页分隔）
-            WordBridge.BreakBeforeIfNeeded(doc, anchor + inserted); // 前言正文块之后（与正文分隔）
+            BreakBeforeIfNeeded(doc, anchor);          // 前言标题段落之前（与目次页分隔）
+            BreakBeforeIfNeeded(doc, anchor + inserted); // 前言正文块之后（与正文分隔）
 
             // The count includes the title paragraph, so it is ForewordLines.Count + 1.
             message = "已在目次之后生成前言页（" + inserted + " 行，含专利声明、提出/归口单位、起草单位与起草人）。";

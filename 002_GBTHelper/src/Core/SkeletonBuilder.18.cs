@@ -19,7 +19,7 @@ namespace GBTHelper.Core
             message = null;
 
             // 已有正文标准名称行 = 之前生成过，不重复生成
-            int existing = WordBridge.FindParagraph(doc, "GBalritro_正文标准名称", null, null);
+            int existing = WordBridge.FindParagraph(doc, "GBalritro_正文标准名称", null);
             // A positive index means a name-line paragraph already exists, so nothing is inserted.
             // The page break and the cover-name sync are still reapplied, which makes repeat runs
             // a cheap repair.
@@ -105,7 +105,7 @@ namespace GBTHelper.Core
             {
                 // The name line's index is looked up again instead of being computed from the
                 // anchor.
-                int bodyNameIdx = WordBridge.FindParagraph(doc, "GBalritro_正文标准名称", null, null);
+                int bodyNameIdx = WordBridge.FindParagraph(doc, "GBalritro_正文标准名称", null);
                 if (bodyNameIdx > 0)
                 {
                     string bodyName = BodyNameText(doc);

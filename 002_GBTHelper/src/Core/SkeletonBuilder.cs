@@ -15,7 +15,7 @@ namespace GBTHelper.Core
         /// Build the skeleton for the selected template into a new document.
         /// Returns null when no document could be created; error then says why.
         /// </summary>
-        public static SkeletonReport Build(TemplateInfo info, out string error, Action<string> stage)
+        public static SkeletonReport Build(TemplateInfo info, out string error, Action<string> stage = null)
         {
             error = null;
             Stopwatch sw = Stopwatch.StartNew();

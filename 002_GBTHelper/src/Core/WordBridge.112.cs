@@ -49,7 +49,7 @@ namespace GBTHelper.Core
         /// </summary>
         public static bool InsertEndLine(dynamic doc, out string error)
         {
-            return ThisAddIn.InsertEndLine((object)doc, out error);
+            return InsertEndLine(doc, out error, out string _);
         }
     }
 }

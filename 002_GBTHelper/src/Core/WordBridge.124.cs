@@ -1,4 +1,5 @@
 using System;
+using MsgBoxResult = Microsoft.VisualBasic.MsgBoxResult;
 
 namespace GBTHelper.Core
 {

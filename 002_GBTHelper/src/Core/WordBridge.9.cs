@@ -32,14 +32,14 @@ namespace GBTHelper.Core
                 // RestoreIfDefined gets the captured value too, presumably so it can skip a
                 // setting the selection held inconsistently (mixed) rather than force one value on
                 // all of it.
-                RestoreIfDefined(() => { sel.Font.Bold = bold; }, bold, "Bold");
-                RestoreIfDefined(() => { sel.Font.Italic = italic; }, italic, "Italic");
-                RestoreIfDefined(() => { sel.Font.Underline = underline; }, underline, "Underline");
-                RestoreIfDefined(() => { sel.Font.StrikeThrough = strike; }, strike, "StrikeThrough");
-                RestoreIfDefined(() => { sel.Font.Color = color; }, color, "Color");
-                RestoreIfDefined(() => { sel.Range.HighlightColorIndex = highlight; }, highlight, "Highlight");
-                RestoreIfDefined(() => { sel.Font.Superscript = superscript; }, superscript, "Superscript");
-                RestoreIfDefined(() => { sel.Font.Subscript = subscript; }, subscript, "Subscript");
+                RestoreIfDefined((Action)(() => { sel.Font.Bold = bold; }), bold, "Bold");
+                RestoreIfDefined((Action)(() => { sel.Font.Italic = italic; }), italic, "Italic");
+                RestoreIfDefined((Action)(() => { sel.Font.Underline = underline; }), underline, "Underline");
+                RestoreIfDefined((Action)(() => { sel.Font.StrikeThrough = strike; }), strike, "StrikeThrough");
+                RestoreIfDefined((Action)(() => { sel.Font.Color = color; }), color, "Color");
+                RestoreIfDefined((Action)(() => { sel.Range.HighlightColorIndex = highlight; }), highlight, "Highlight");
+                RestoreIfDefined((Action)(() => { sel.Font.Superscript = superscript; }), superscript, "Superscript");
+                RestoreIfDefined((Action)(() => { sel.Font.Subscript = subscript; }), subscript, "Subscript");
             }
             catch (Exception ex)
             {

@@ -75,7 +75,7 @@ namespace GBTHelper.Core
                     // placeholder number when that is empty.
                     if (IsStyleRefError(frameText))
                     {
-                        string styleTitle = ReadStyleParagraphText(typeof(WordBridge), doc, "GBalritro_文件编号");
+                        string styleTitle = ReadStyleParagraphText(doc, "GBalritro_文件编号");
                         rng.Text = string.IsNullOrEmpty(styleTitle) ? "GB/T ×××××—××××" : styleTitle;
                     }
                 }

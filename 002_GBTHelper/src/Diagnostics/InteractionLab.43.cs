@@ -11,7 +11,7 @@ namespace GBTHelper.Diagnostics
         /// <summary>文末插入 2×2 表格, 首格写表头并选中, 再插入表格脚注。</summary>
         public static string InsertTableFootnote()
         {
-            var app = Word();
+            var app = WordBridge.Application;
             if (app == null) return "✗ 没拿到 Word";
             dynamic doc = app.ActiveDocument;
             // Unit 6 is wdStory, so the cursor moves to the end of the document and the table is

@@ -18,62 +18,59 @@ namespace GBTHelper.Diagnostics
             }
             var doc = (dynamic)nw.ActiveDocument;
             report.AppendLine("[func] ==== 整页生成（幂等） ====");
-            Fn(report, "封面（已有再生成）", () => (WordBridge.RebuildCover(out var m)
+            Fn(report, "封面（已有再生成）", () => (SkeletonBuilder.InsertPage(doc, "cover", skel0, out string m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "目次（已有再生成）", () => (WordBridge.RebuildToc(out var m)
+            Fn(report, "目次（已有再生成）", () => (SkeletonBuilder.InsertPage(doc, "toc", null, out string m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "前言（已有再生成）", () => (WordBridge.RebuildPreface(out var m)
+            Fn(report, "前言（已有再生成）", () => (SkeletonBuilder.InsertPage(doc, "foreword", null, out string m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "正文（已有再生成）", () => (WordBridge.RebuildMain(out var m)
+            Fn(report, "正文（已有再生成）", () => (SkeletonBuilder.InsertPage(doc, "body", null, out string m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 补生成（模板里没有的要素） ====");
-            Fn(report, "生成引言页", () => (WordBridge.GenerateIntroductionPage(out var m)
+            Fn(report, "生成引言页", () => (SkeletonBuilder.InsertPage(doc, "intro", null, out string m)
                 ? "✔ " : "✗ ") + m);
             // Running the same generator twice in a row checks that a second call does not add a
             // duplicate page.
-            Fn(report, "引言再生成一次（应幂等）", () => (WordBridge.GenerateIntroductionPage(out var m)
+            Fn(report, "引言再生成一次（应幂等）", () => (SkeletonBuilder.InsertPage(doc, "intro", null, out string m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "生成参考文献页", () => (WordBridge.GenerateReferencesPage(out var m)
+            Fn(report, "生成参考文献页", () => (SkeletonBuilder.InsertPage(doc, "bibliography", null, out string m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 删除页面 ====");
-            Fn(report, "删除参考文献页", () => (WordBridge.DeleteReferencesPage(out var m)
+            Fn(report, "删除参考文献页", () => (SkeletonBuilder.DeleteBibliographyPage(doc, out string m)
                 ? "✔ " : "✗ ") + m);
             // The second delete runs after the page is already gone, so its message should say
             // there is nothing to delete.
-            Fn(report, "再删一次（应提示没有）", () => (WordBridge.DeleteReferencesPage(out var m)
+            Fn(report, "再删一次（应提示没有）", () => (SkeletonBuilder.DeleteBibliographyPage(doc, out string m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "删除引言页", () => (WordBridge.DeleteIntroductionPage(out var m)
+            Fn(report, "删除引言页", () => (SkeletonBuilder.DeleteIntroPage(doc, out string m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 横向页面 ====");
-            Fn(report, "正文里插横向页", () => (WordBridge.InsertLandscapeBlock(out var m)
+            Fn(report, "正文里插横向页", () => (WordBridge.InsertLandscapeSection(doc, out string m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 附录 ====");
-            Fn(report, "生成附录页（应追加附录 B）", () => (WordBridge.GenerateAppendixPage(out var m)
+            Fn(report, "生成附录页（应追加附录 B）", () => (SkeletonBuilder.InsertPage(doc, "annex", null, out string m)
                 ? "✔ " : "✗ ") + m);
             // This follows appendix generation so the landscape block lands inside the appendix
             // rather than the main body.
-            Fn(report, "附录里插横向页", () => (WordBridge.InsertLandscapeBlock(out var m)
+            Fn(report, "附录里插横向页", () => (WordBridge.InsertLandscapeSection(doc, out string m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 公式编号 ====");
-            Fn(report, "正文里插公式并编号（自动）", () => (WordBridge.InsertEquation(false, out var m)
-                ? "✔ " : "✗ ") + m);
+            Fn(report, "正文里插公式并编号（自动）", () => new dx().azz());
             Fn(report, "更新公式引用", () => (WordBridge.UpdateFormulaReferences(out var m)
                 ? "✔ " : "✗ ") + m);
             Fn(report, "插入式中说明", () => (WordBridge.InsertShizhong(out var m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 终结线 ====");
-            Fn(report, "在文末插终结线", () => (WordBridge.InsertEndMark(out var m)
-                ? "✔ " : "✗ ") + m);
+            Fn(report, "在文末插终结线", () => new dx().baa());
 
             report.AppendLine("[func] ==== 表格 ====");
-            Fn(report, "造一张 3×3 表", () => (WordBridge.InsertTable(3, 3, out var m)
-                ? "✔ " : "✗ ") + m);
+            Fn(report, "造一张 3×3 表", () => new dx().bab());
             // Each insert's result is discarded, so this step reports success whenever no
             // exception escapes; the a→b→c lettering has to be checked in the saved document.
             Fn(report, "新建表连插 3 次脚注（应 a→b→c，且字母不重复）", () =>
@@ -82,10 +79,9 @@ namespace GBTHelper.Diagnostics
                     WordBridge.InsertTableFootnote(out var m);
                 return "✔ 已连插 3 次";
             });
-            Fn(report, "表格续（自动编号）", () => (WordBridge.InsertTableContinue(false, out var m)
+            Fn(report, "表格续（自动编号）", () => (WordBridge.ContinueTableCaption(out var m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "拆分表格", () => (WordBridge.SplitTable(out var m)
-                ? "✔ " : "✗ ") + m);
+            Fn(report, "拆分表格", () => new dx().RunSplit());
             Fn(report, "插入表格脚注（第 1 次 → a)）", () =>
                 (WordBridge.InsertTableFootnote(out var m)
                     ? "✔ " : "✗ ") + m);

@@ -29,7 +29,7 @@ namespace GBTHelper.Rules
             // Without captured headers and footers there is nothing to inspect, so the check
             // reports nothing rather than false findings.
             if (!_doc.FurnitureCaptured) return;
-            foreach (var h in BodyFurniture(checkHeaders: true))
+            foreach (var h in BodyFurniture(header: true))
             {
                 if (h.Bold && !string.IsNullOrEmpty(h.Text))
                     Add(rule, -1, h.Text, "取消页眉文字的加粗（五号黑体，不加粗）")
@@ -71,7 +71,7 @@ namespace GBTHelper.Rules
         private void CheckHeaderFormat(RuleDefinition rule)
         {
             if (!_doc.FurnitureCaptured) return;
-            foreach (var h in BodyFurniture(checkHeaders: true))
+            foreach (var h in BodyFurniture(header: true))
             {
                 if (string.IsNullOrEmpty(h.Text)) continue;
                 var problems = new List<string>();
@@ -90,7 +90,7 @@ namespace GBTHelper.Rules
         private void CheckPageNumberFormat(RuleDefinition rule)
         {
             if (!_doc.FurnitureCaptured) return;
-            var footers = BodyFurniture(checkHeaders: false);
+            var footers = BodyFurniture(header: false);
             if (footers.Count == 0)
             {
                 // The missing-footer finding is only raised when the document has no footer text

@@ -18,7 +18,7 @@ namespace GBTHelper.Rules
             // never rejected for a read error alone.
             try
             {
-                dynamic range = p.Native.Range;
+                dynamic range = ((dynamic)p.Native).Range;
                 // 表格内的段落不参与正文格式比对
                 try { if ((int)System.Convert.ToInt32(range.Information(12)) != 0) return diffs; } catch { }
                 dynamic fmt = range.ParagraphFormat;

@@ -88,7 +88,7 @@ namespace GBTHelper.Rules
                 // the paragraph is not reported, even when a later half-width mark would match.
                 string symbol = FindHalfwidthSymbol(hit.Value);
                 if (symbol == null) continue;
-                Finding f = Add(rule, index, p.Text, "改为全角标点", null, new HalfwidthPayload { Text = p.Text });
+                Issue f = Add(rule, index, p.Text, "改为全角标点", null, new HalfwidthPayload { Text = p.Text });
                 f.Message = Format(rule.Message, symbol);
             }
         }
@@ -241,7 +241,7 @@ namespace GBTHelper.Rules
                 int paragraphIndex = ParagraphIndexOfTable(range);
                 // The offered choices only acknowledge the finding. Filling in dashes is left to
                 // the user.
-                Finding f = Add(rule, paragraphIndex, "第 " + range.Index + " 张表有 " + blanks.Count + " 个空白单元格",
+                Issue f = Add(rule, paragraphIndex, "第 " + range.Index + " 张表有 " + blanks.Count + " 个空白单元格",
                     "把空白单元格填上一字线“—”：" + string.Join("、", blanks.ToArray()),
                     new string[] { "我知道了", "保留现状" });
                 // The rule message receives the blank count, while the finding text lists each
@@ -286,7 +286,7 @@ namespace GBTHelper.Rules
                 }
                 if (hits.Count == 0) continue;
                 int paragraphIndex = ParagraphIndexOfTable(range);
-                Finding f = Add(rule, paragraphIndex,
+                Issue f = Add(rule, paragraphIndex,
                     "第 " + range.Index + " 张表使用了省略表述：" + string.Join("、", hits.ToArray()),
                     "改为通栏表示（合并单元格）或写上具体数字/文字");
                 f.Message = Format(rule.Message, sample);

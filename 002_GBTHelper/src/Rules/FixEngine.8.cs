@@ -57,7 +57,7 @@ namespace GBTHelper.Rules
                 var rx = new Regex(@"^\s*(?:GB|ISO|IEC|JB|NY|HG|QB|SJ|GY|DY|DL|YS)\b", RegexOptions.IgnoreCase);
                 for (int p = introParagraphNumber + 1; p <= Math.Min(total, introParagraphNumber + 40); p++)
                 {
-                    string t = CleanParagraphText(WordBridge.GetParagraphText(doc, p));
+                    string t = WordBridge.CleanParagraphText(WordBridge.GetParagraphText(doc, p));
                     if (t.Length == 0) continue;
                     if (rx.IsMatch(t)) return true;
                     // A paragraph starting with "本文件" ends the search as "no references", but only
