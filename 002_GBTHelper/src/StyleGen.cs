@@ -60,7 +60,7 @@ namespace GBTHelper
             add(new Def { Name = "术语条一", Heading = true, Outline = 2, KeepNext = true, List = "GBHeading", Level = 2 });
             add(new Def { Name = "术语条二", Base = "标准正文" });
             // 前置与后置要素的标题
-            add(new Def { Name = "目录标题", Heading = true, Size = 16, Align = 1, Before = 24, After = 18, Outline = 1, PageBreak = true });
+            add(new Def { Name = "目录标题", Heading = true, Size = 16, Align = 1, Before = 24, After = 18, PageBreak = true });
             add(new Def { Name = "前言、引言标题", Heading = true, Size = 16, Align = 1, Before = 24, After = 18, Outline = 1, PageBreak = true });
             add(new Def { Name = "引言标题", Heading = true, Size = 16, Align = 1, Before = 24, After = 18, Outline = 1, PageBreak = true });
             add(new Def { Name = "前言", Base = "标准正文" });

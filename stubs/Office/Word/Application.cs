@@ -34,8 +34,10 @@ namespace Microsoft.Office.Interop.Word
         public string Version { get { return "16.0"; } }
         public int Build { get { return 16; } }
         public string Path { get { return AppDomain.CurrentDomain.BaseDirectory; } }
-        public bool Visible { get; set; } = true;
-        public bool ScreenUpdating { get; set; } = true;
+        public object Visible { get { return _visible; } set { _visible = Com.B(value); } }
+        public object ScreenUpdating { get { return _screenUpdating; } set { _screenUpdating = Com.B(value); } }
+        private bool _visible = true;
+        private bool _screenUpdating = true;
         public object DisplayAlerts { get; set; } = 0;
         public string StatusBar { get; set; } = string.Empty;
         public object WindowState { get; set; } = 0;
@@ -287,7 +289,8 @@ namespace Microsoft.Office.Interop.Word
 
     public partial class Options
     {
-        public bool Pagination { get; set; } = true;
+        private bool _pagination = true;
+        public object Pagination { get { return _pagination; } set { _pagination = Com.B(value); } }
         public bool CheckSpellingAsYouType { get; set; } = true;
         public bool CheckGrammarAsYouType { get; set; } = true;
     }

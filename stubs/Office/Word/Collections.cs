@@ -371,6 +371,13 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
+    /// <summary>Legacy form fields: the stand-in's documents hold none.</summary>
+    public partial class FormFields : IEnumerable
+    {
+        public int Count { get { return 0; } }
+        public IEnumerator GetEnumerator() { yield break; }
+    }
+
     public partial class Hyperlinks : AnchoredCollection<Hyperlink>
     {
         internal Hyperlinks(Story story, int start, int end) : base(Within(story.Links, start, end)) { }

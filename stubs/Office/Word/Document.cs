@@ -95,6 +95,7 @@ namespace Microsoft.Office.Interop.Word
         public Shapes Shapes { get { return new Shapes(Main); } }
         public OMaths OMaths { get { return new OMaths(Main, 0, Main.Length); } }
         public Hyperlinks Hyperlinks { get { return new Hyperlinks(Main, 0, Main.Length); } }
+        public FormFields FormFields { get { return new FormFields(); } }
         public TablesOfContents TablesOfContents { get { return new TablesOfContents(this); } }
         public PageSetup PageSetup { get { return Sections[1].PageSetup; } }
         public Window ActiveWindow { get { return Win; } }
@@ -252,7 +253,7 @@ namespace Microsoft.Office.Interop.Word
             if (direct is ListTemplate lt) { template = lt; level = Com.I(terminator.Para["ListLevel"], 1); return; }
             foreach (Style s in ParagraphStyle(terminator).Chain())
             {
-                if (s.LinkedList != null && s.LinkedList.Levels[s.LinkedLevel].Linked == s.LocalName)
+                if (s.LinkedList != null)
                 {
                     template = s.LinkedList;
                     level = s.LinkedLevel;

@@ -246,7 +246,7 @@ namespace Microsoft.Office.Interop.Word
                 if (p["WidowControl"] != null) sb.Append(Com.B(p["WidowControl"]) ? "<w:widowControl/>" : "<w:widowControl w:val=\"0\"/>");
                 if (p["ListTemplate"] is ListTemplate lt) sb.Append("<w:numPr><w:ilvl w:val=\"" + (Com.I(p["ListLevel"], 1) - 1) + "\"/><w:numId w:val=\"" + lt.Id + "\"/></w:numPr>");
                 else if (Com.I(p["NoList"]) != 0) sb.Append("<w:numPr><w:numId w:val=\"0\"/></w:numPr>");
-                else if (owner != null && owner.LinkedList != null && owner.LinkedList.Levels[owner.LinkedLevel].Linked == owner.LocalName)
+                else if (owner != null && owner.LinkedList != null)
                     sb.Append("<w:numPr><w:ilvl w:val=\"" + (owner.LinkedLevel - 1) + "\"/><w:numId w:val=\"" + owner.LinkedList.Id + "\"/></w:numPr>");
                 var borders = new StringBuilder();
                 foreach (int side in new[] { -1, -2, -3, -4 })

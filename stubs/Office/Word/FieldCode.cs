@@ -189,7 +189,8 @@ namespace Microsoft.Office.Interop.Word
                 if (text.Length == 0) continue;
                 string number = doc.ListString(main, mark);
                 if (number.Length > 0) text = number + "　" + text;
-                lines.Add(new KeyValuePair<int, string>(level, text + "\t" + doc.DisplayedPageAt(main, s)));
+                int section = doc.SectionIndexAt(main, s);
+                lines.Add(new KeyValuePair<int, string>(level, text + "\t" + Document.FormatNumber(doc.DisplayedPageAt(main, s), doc.SectSettings(section).PageNumberStyle)));
             }
             if (lines.Count == 0) return "未找到目录项。";
             f.PendingTocLevels = lines.Select(l => l.Key).ToList();

@@ -542,9 +542,6 @@ namespace Microsoft.Office.Interop.Word
             get { return Linked ?? string.Empty; }
             set
             {
-                // A style links to one level only.
-                foreach (ListTemplate t in Template.Doc.ListTemplateList.Items)
-                    for (int i = 1; i <= 9; i++) if (t.Levels[i].Linked == value && t.Levels[i] != this) t.Levels[i].Linked = null;
                 Linked = string.IsNullOrEmpty(value) ? null : value;
                 Style s = Linked == null ? null : Template.Doc.StyleList.Find(Linked);
                 if (s != null) { s.LinkedList = Template; s.LinkedLevel = Level; }

@@ -261,6 +261,13 @@ namespace Microsoft.Office.Interop.Word
 
         public void Cut() { Delete(); }
 
+        /// <summary>Removes direct character and paragraph formatting (styles stay).</summary>
+        public void ClearFormatting()
+        {
+            new RangeFontHost(this).Reset();
+            new RangeParaHost(this).Reset();
+        }
+
         public void Copy() { Doc.App.Clipboard = Story.CopyChars(S, E); }
 
         public void Paste()

@@ -35,8 +35,6 @@ namespace Microsoft.Office.Interop.Word
 
         public void ClearParagraphDirectFormatting() { new RangeParaHost(this).Reset(); }
 
-        public void ClearFormatting() { ClearCharacterDirectFormatting(); ClearParagraphDirectFormatting(); }
-
         public int HomeKey(object Unit = null, object Extend = null)
         {
             int unit = Com.I(Unit, 5);
