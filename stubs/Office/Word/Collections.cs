@@ -211,7 +211,7 @@ namespace Microsoft.Office.Interop.Word
         public object Locked { get { return IsLocked; } set { IsLocked = Com.B(value); } }
         public object ShowCodes { get; set; } = false;
         public int Kind { get { return 2; } }
-        public Document Application { get { return Story.Doc; } }
+        public Application Application { get { return Story.Doc.App; } }
 
         public bool Update()
         {
@@ -226,7 +226,8 @@ namespace Microsoft.Office.Interop.Word
         {
             var r = new Range(Story, AnchorStart, AnchorEnd);
             Props run = AnchorEnd > AnchorStart ? Story.Chars[AnchorStart].Run.Clone() : r.RunAt(AnchorStart);
-            int at = AnchorStart;
+            int at = AnchorStart, oldEnd = AnchorEnd;
+            var spanning = Story.Bookmarks.Where(b => b.AnchorStart <= at && b.AnchorEnd >= oldEnd && b.AnchorEnd > b.AnchorStart).Select(b => new { b, b.AnchorStart, b.AnchorEnd }).ToList();
             Story.Delete(AnchorStart, AnchorEnd);
             if (!Story.Fields.Contains(this)) Story.Fields.Add(this);
             AnchorStart = at;
@@ -234,6 +235,7 @@ namespace Microsoft.Office.Interop.Word
             int n = Story.Insert(at, text, run, this);
             AnchorStart = at;
             AnchorEnd = at + n;
+            foreach (var k in spanning) { k.b.AnchorStart = k.AnchorStart; k.b.AnchorEnd = k.AnchorEnd - (oldEnd - at) + n; }
             FieldCode.StyleTocLines(this);
         }
 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 namespace Microsoft.Office.Interop.Word
 {
@@ -500,7 +501,20 @@ namespace Microsoft.Office.Interop.Word
         internal object HorizontalPosition(Story story, int pos)
         {
             Sect s = SectSettings(SectionIndexAt(story, pos));
-            return Com.F(s.Setup["LeftMargin"], 90f) + Com.F(ParaValue(story.TerminatorAt(pos), "LeftIndent"));
+            Ch term = story.TerminatorAt(pos);
+            float x = Com.F(ParaValue(term, "LeftIndent")) + Com.F(ParaValue(term, "FirstLineIndent"));
+            var stops = (Com.S(ParaValue(term, "Tabs")) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(t => float.Parse(t.Split(':')[0], CultureInfo.InvariantCulture)).OrderBy(t => t).ToList();
+            int start = pos;
+            while (start > 0 && !story.Chars[start - 1].EndsParagraph) start--;
+            for (int i = start; i < pos; i++)
+            {
+                char c = story.Chars[i].C;
+                float size = Com.F(RunValue(story, i, "Size"), 10.5f);
+                if (c == '\t') { float at = x; x = stops.Where(t => t > at + 0.01f).DefaultIfEmpty((float)(Math.Floor(at / 21f) + 1) * 21f).First(); }
+                else x += c < 0x2E80 ? size / 2f : size;
+            }
+            return Com.F(s.Setup["LeftMargin"], 90f) + x;
         }
 
         internal object VerticalPosition(Story story, int pos)

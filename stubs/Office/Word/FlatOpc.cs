@@ -69,6 +69,36 @@ namespace Microsoft.Office.Interop.Word
             return temp;
         }
 
+        /// <summary>A Flat OPC string as a zipped package (each pkg:part becomes a zip entry).</summary>
+        private static MemoryStream Unflatten(string xml)
+        {
+            XNamespace pkgNs = "http://schemas.microsoft.com/office/2006/xmlPackage";
+            XDocument flat = XDocument.Parse(xml);
+            var ms = new MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+            {
+                var types = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?><Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">");
+                foreach (XElement part in flat.Root.Elements(pkgNs + "part"))
+                {
+                    string name = (string)part.Attribute(pkgNs + "name");
+                    string type = (string)part.Attribute(pkgNs + "contentType");
+                    if (!name.EndsWith(".rels", StringComparison.OrdinalIgnoreCase))
+                        types.Append("<Override PartName=\"" + name + "\" ContentType=\"" + type + "\"/>");
+                    XElement data = part.Element(pkgNs + "xmlData");
+                    XElement binary = part.Element(pkgNs + "binaryData");
+                    byte[] bytes = data != null
+                        ? new UTF8Encoding(false).GetBytes(data.Elements().First().ToString(SaveOptions.DisableFormatting))
+                        : Convert.FromBase64String(binary == null ? string.Empty : binary.Value);
+                    using (var s = zip.CreateEntry(name.TrimStart('/')).Open()) s.Write(bytes, 0, bytes.Length);
+                }
+                types.Append("<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/></Types>");
+                byte[] t = new UTF8Encoding(false).GetBytes(types.ToString());
+                using (var s = zip.CreateEntry("[Content_Types].xml").Open()) s.Write(t, 0, t.Length);
+            }
+            ms.Position = 0;
+            return ms;
+        }
+
         /// <summary>Replace the range with the content of a Flat OPC package (or a bare w:document).</summary>
         public static void InsertInto(Range r, string xml)
         {
@@ -76,7 +106,8 @@ namespace Microsoft.Office.Interop.Word
             string trimmed = (xml ?? string.Empty).TrimStart();
             if (trimmed.IndexOf("pkg:package", StringComparison.Ordinal) >= 0)
             {
-                using (var pkg = WordprocessingDocument.FromFlatOpcString(xml)) src = Docx.LoadPackage(r.Doc.App, pkg);
+                using (var ms = Unflatten(xml))
+                using (var pkg = WordprocessingDocument.Open(ms, false)) src = Docx.LoadPackage(r.Doc.App, pkg);
             }
             else
             {

@@ -51,6 +51,7 @@ namespace Microsoft.Office.Interop.Word
         public Font Font { get { return new Font(new StyleFontHost(this)); } set { } }
         public ParagraphFormat ParagraphFormat { get { return new ParagraphFormat(new StyleParaHost(this)); } set { } }
         public Borders Borders { get { return ParagraphFormat.Borders; } }
+        public TabStops TabStops { get { return ParagraphFormat.TabStops; } }
         public ListTemplate ListTemplate { get { return LinkedList; } }
         public int ListLevelNumber { get { return LinkedLevel; } }
 

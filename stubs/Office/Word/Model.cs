@@ -4,7 +4,8 @@
 // controls are [Start, End) offsets kept right across edits.
 // Pages follow a plain rule (there is no layout engine): a page starts at the story start, after every manual
 // page break, after every section break that is not continuous, and at every paragraph whose resolved
-// PageBreakBefore is on.
+// PageBreakBefore is on. Lines do not wrap; across a line each character is as wide as its font size (half
+// for characters below U+2E80) and a tab moves to the next tab stop.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

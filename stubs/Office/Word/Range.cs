@@ -151,6 +151,7 @@ namespace Microsoft.Office.Interop.Word
         public ShapeRange ShapeRange { get { return new ShapeRange(Story.Shapes.Where(sh => sh.At != null && sh.At.S >= Story.ParagraphStartAt(S) && sh.At.S < Math.Max(E, S + 1)).ToList()); } }
         public Sections Sections { get { return new Sections(Doc, Doc.SectionIndexAt(Story, S), Doc.SectionIndexAt(Story, Math.Max(S, E - 1))); } }
         public ListFormat ListFormat { get { return new ListFormat(this); } }
+        public PageSetup PageSetup { get { return new Section(Doc, Doc.SectionIndexAt(Story, S)).PageSetup; } }
         public Find Find { get { return new Find(this); } }
 
         public Cells Cells

@@ -59,7 +59,7 @@ namespace Microsoft.Office.Interop.Word
         internal Sect Settings { get { return Doc.SectSettings(Number); } }
 
         public int Index { get { return Number; } }
-        public Document Application { get { return Doc; } }
+        public Application Application { get { return Doc.App; } }
 
         public Range Range
         {
@@ -104,7 +104,7 @@ namespace Microsoft.Office.Interop.Word
         public object SectionStart { get { return _s.StartType; } set { _s.StartType = Com.I(value); _doc.Touch(); } }
         public object DifferentFirstPageHeaderFooter { get { return _s.DifferentFirst ? -1 : 0; } set { _s.DifferentFirst = Com.B(value); _doc.Touch(); } }
         public object OddAndEvenPagesHeaderFooter { get { return _s.OddEven ? -1 : 0; } set { _s.OddEven = Com.B(value); _doc.Touch(); } }
-        public TextColumns TextColumns { get { return new TextColumns(_s); } }
+        public TextColumns TextColumns { get { return new TextColumns(_s, this); } }
 
         /// <summary>Setting the orientation swaps width and height, as Word does.</summary>
         public object Orientation
@@ -126,8 +126,18 @@ namespace Microsoft.Office.Interop.Word
     public partial class TextColumns
     {
         private readonly Sect _s;
-        internal TextColumns(Sect s) { _s = s; }
+        private readonly PageSetup _ps;
+        internal TextColumns(Sect s, PageSetup ps) { _s = s; _ps = ps; }
         public int Count { get { return Com.I(_s.Setup["Columns"], 1); } }
+        /// <summary>Width of one column: the text area split evenly.</summary>
+        public object Width
+        {
+            get
+            {
+                float area = Com.F(_ps.PageWidth) - Com.F(_ps.LeftMargin) - Com.F(_ps.RightMargin) - Com.F(_ps.Gutter);
+                return area / Math.Max(1, Count);
+            }
+        }
         public void SetCount(int NumColumns) { _s.Setup["Columns"] = NumColumns; }
     }
 
@@ -196,6 +206,7 @@ namespace Microsoft.Office.Interop.Word
         public Range Range { get { Story st = Story; return new Range(st, 0, st.Length); } }
         public bool Exists { get { return _index == 1 || (_index == 2 ? _section.Settings.DifferentFirst : _section.Settings.OddEven); } set { } }
         public bool IsHeader { get { return _header; } }
+        public Application Application { get { return Doc.App; } }
         public int Index { get { return _index; } }
         public Shapes Shapes { get { return new Shapes(Story); } }
         public PageNumbers PageNumbers { get { return new PageNumbers(_section.Settings, Doc); } }
