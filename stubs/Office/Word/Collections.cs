@@ -260,12 +260,20 @@ namespace Microsoft.Office.Interop.Word
     public partial class Bookmarks : AnchoredCollection<Bookmark>
     {
         private readonly Story _story;
-        internal Bookmarks(Story story, int start, int end) : base(start == 0 && end >= story.Length ? story.Bookmarks.OrderBy(b => b.BookmarkName, StringComparer.Ordinal).ToList() : Within(story.Bookmarks, start, end)) { _story = story; }
+        private readonly int _start;
+        internal Bookmarks(Story story, int start, int end) : base(start == 0 && end >= story.Length ? story.Bookmarks.OrderBy(b => b.BookmarkName, StringComparer.Ordinal).ToList() : Within(story.Bookmarks, start, end)) { _story = story; _start = start; }
 
         public override Bookmark Item(object index)
         {
             if (index is string name)
             {
+                // The predefined "\page" bookmark: the page holding the range's start (pages by the plain rule, Model.cs).
+                if (string.Equals(name, "\\page", StringComparison.OrdinalIgnoreCase) && _story == _story.Doc.Main)
+                {
+                    Document doc = _story.Doc;
+                    int page = doc.PageAt(_story, _start);
+                    return new Bookmark(_story, name, doc.PageStart(page), page < doc.PageCount ? doc.PageStart(page + 1) : _story.Length);
+                }
                 Bookmark b = _story.Bookmarks.FirstOrDefault(x => string.Equals(x.BookmarkName, name, StringComparison.OrdinalIgnoreCase));
                 if (b == null) throw Com.NoMember();
                 return b;

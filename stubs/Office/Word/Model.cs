@@ -313,9 +313,9 @@ namespace Microsoft.Office.Interop.Word
             foreach (var a in Anchors().ToList())
             {
                 int s = a.AnchorStart, e = a.AnchorEnd;
-                if (ReferenceEquals(a, grower))
+                if (ReferenceEquals(a, grower) || a is TableData)  // text at a table's start goes into its first cell
                 {
-                    if (e >= pos) a.AnchorEnd = e + n;
+                    if (e > pos || (e == pos && ReferenceEquals(a, grower))) a.AnchorEnd = e + n;
                     if (s > pos) a.AnchorStart = s + n;
                     continue;
                 }

@@ -229,18 +229,12 @@ namespace Microsoft.Office.Interop.Word
         {
             int type = Com.I(Type, 7);
             Story.Delete(S, E);
-            E = S;
-            if (type == 6 || type == 11) { Story.Insert(S, "\v", RunAt(S), null); S += 1; E = S; Moved(); return; }
-            if (type == 7 || type == 8)
-            {
-                Story.Insert(S, "\f", RunAt(S), null);
-                S += 1; E = S;
-                Moved();
-                return;
-            }
+            int at = S;
+            if (type == 6 || type == 11) Story.Insert(at, "\v", RunAt(at), null);
+            else if (type == 7 || type == 8) Story.Insert(at, "\f", RunAt(at), null);
             // Section breaks: 2 next page, 3 continuous, 4 even page, 5 odd page.
-            Doc.InsertSectionBreak(Story, S, type == 3 ? 0 : type == 4 ? 3 : type == 5 ? 4 : 2);
-            S += 1; E = S;
+            else Doc.InsertSectionBreak(Story, at, type == 3 ? 0 : type == 4 ? 3 : type == 5 ? 4 : 2);
+            S = E = at + 1;
             Moved();
         }
 

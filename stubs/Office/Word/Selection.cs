@@ -31,6 +31,13 @@ namespace Microsoft.Office.Interop.Word
 
         public void TypeParagraph() { TypeText("\r"); }
 
+        public void SplitTable()
+        {
+            Ch m = Story.CellMarkAt(S);
+            if (m.Cell == null) throw Com.Fail("此命令无效，因为所选内容不在表格中。");
+            new Table(m.Cell.Table).Split(m.Cell.Table.Rows.FindIndex(r => r.Contains(m)) + 1);
+        }
+
         public void ClearCharacterDirectFormatting() { new RangeFontHost(this).Reset(); }
 
         public void ClearParagraphDirectFormatting() { new RangeParaHost(this).Reset(); }

@@ -37,9 +37,9 @@ namespace Microsoft.Office.Interop.Word
         public Table Add(Range Range, int NumRows, int NumColumns, object DefaultTableBehavior = null, object AutoFitBehavior = null)
         {
             Story story = Range.Story;
+            Ch host = story.TerminatorAt(Range.S);
             if (Range.E > Range.S) story.Delete(Range.S, Range.E);
             int at = story.ParagraphStartAt(Range.S);
-            Ch host = story.TerminatorAt(at);
             var t = new TableData { Story = story, AnchorStart = at, AnchorEnd = at };
             t.Borders["Border-1Style"] = 1; t.Borders["Border-2Style"] = 1; t.Borders["Border-3Style"] = 1;
             t.Borders["Border-4Style"] = 1; t.Borders["Border-5Style"] = 1; t.Borders["Border-6Style"] = 1;
