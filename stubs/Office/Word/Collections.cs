@@ -225,7 +225,8 @@ namespace Microsoft.Office.Interop.Word
         internal void SetResult(string text)
         {
             var r = new Range(Story, AnchorStart, AnchorEnd);
-            Props run = AnchorEnd > AnchorStart ? Story.Chars[AnchorStart].Run.Clone() : r.RunAt(AnchorStart);
+            // A table of contents is formatted by its 目录 n styles alone.
+            Props run = PendingTocLevels != null ? new Props() : AnchorEnd > AnchorStart ? Story.Chars[AnchorStart].Run.Clone() : r.RunAt(AnchorStart);
             int at = AnchorStart, oldEnd = AnchorEnd;
             var spanning = Story.Bookmarks.Where(b => b.AnchorStart <= at && b.AnchorEnd >= oldEnd && b.AnchorEnd > b.AnchorStart).Select(b => new { b, b.AnchorStart, b.AnchorEnd }).ToList();
             Story.Delete(AnchorStart, AnchorEnd);

@@ -119,10 +119,16 @@ namespace Microsoft.Office.Interop.Word
                 }
                 else
                 {
-                    foreach (Ch t in Terminators())
+                    var ends = Story.ParagraphEnds;
+                    for (int n = Story.ParagraphIndexAt(S); n <= Story.ParagraphIndexAt(Math.Max(S, E - 1)); n++)
                     {
+                        Ch t = Story.Chars[ends[n - 1]];
                         t.Para.Values.Clear();
                         t.Para["Style"] = style.LocalName;
+                        // As in Word, direct character formatting that covers more than half of the paragraph goes.
+                        var chars = Story.Chars.GetRange(n == 1 ? 0 : ends[n - 2] + 1, ends[n - 1] - (n == 1 ? 0 : ends[n - 2] + 1) + 1);
+                        foreach (string key in chars.SelectMany(c => c.Run.Values.Keys).Distinct().Where(k => k != "CharStyle").ToList())
+                            if (chars.Count(c => c.Run[key] != null) * 2 > chars.Count) foreach (Ch c in chars) c.Run[key] = null;
                     }
                 }
                 Story.Changed();
