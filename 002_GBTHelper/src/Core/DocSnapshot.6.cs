@@ -95,7 +95,7 @@ namespace GBTHelper.Core
         /// 将 Word 域结果文本清洗为干净顺排的可见文本。
         private static string CleanText(string raw)
         {
-            // 剥离 0x01、0x02、0x05~0x07 以及换行/回车，最后移除制表符。
+            // 剥离 0x01、0x02、0x05~0x07、分页/分节符 0x0C 以及换行/回车，最后移除制表符。
             if (string.IsNullOrEmpty(raw)) return string.Empty;
             var sb = new System.Text.StringBuilder(raw.Length);
             foreach (char c in raw)
@@ -107,6 +107,7 @@ namespace GBTHelper.Core
                     case '\x05':
                     case '\x06':
                     case '\x07':
+                    case '\x0C':
                     case '\r':
                     case '\n':
                         continue;

@@ -45,13 +45,15 @@ namespace GBTHelper.Core
                 // it.
                 if (text.Length == 0)
                     text = " ";
+                // As on the equation path, the number's bookmark name is kept for existing cross-references.
+                string plainBookmark = FindFormulaBookmarkName(dDoc, paragraphNumber);
                 // Rewrites the whole plain-text body as tab plus text; this path has no OMath, so
                 // only character formatting of the body is at stake.
                 body.Text = "\t" + text;
 
                 string plainFieldCode = null;
                 string plainFieldError = null;
-                if (!InsertFormulaNumberField(dDoc, paragraphNumber, annexPrefix, null, out plainFieldCode, out plainFieldError))
+                if (!InsertFormulaNumberField(dDoc, paragraphNumber, annexPrefix, plainBookmark, out plainFieldCode, out plainFieldError))
                 {
                     message = plainFieldError;
                     return false;

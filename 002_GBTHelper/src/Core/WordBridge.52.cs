@@ -30,7 +30,7 @@ namespace GBTHelper.Core
             // Auto-numbering is re-applied only when the caption already carried one of the two
             // named numbering styles, and never for continued-table captions.
             bool reapplyAutoNum = autoNum && !isCont
-                && (num == "CyriTec_正文表标题" || num == "CyriTec_附录表标题");
+                && (num == "GBalritro_正文表标题" || num == "GBalritro_附录表标题");
             // If no number was parsed from a non-continued caption, the automatic number is forced
             // back so the caption is never left unnumbered.
             if (string.IsNullOrEmpty(captionNo) && !isCont) reapplyAutoNum = true;

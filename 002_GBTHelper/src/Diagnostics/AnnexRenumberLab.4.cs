@@ -9,7 +9,7 @@ namespace GBTHelper.Diagnostics {
             try
             {
                 dynamic doc = app.ActiveDocument;
-                Prose(app, "图片占位", "CyriTec_标准正文");
+                Prose(app, "图片占位", "GBalritro_标准正文");
                 // Counted after the placeholder goes in, so c is the 1-based number of the
                 // paragraph holding the cursor, including its partial start.
                 int c = (int)doc.Range(0, (int)app.Selection.Range.Start).Paragraphs.Count;

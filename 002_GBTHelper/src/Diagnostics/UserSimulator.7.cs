@@ -20,7 +20,7 @@ namespace GBTHelper.Diagnostics
             int paraCount = (int)doc.Paragraphs.Count;
             for (int p = 1; p <= paraCount; p++)
             {
-                if (string.Equals(WordBridge.GetParagraphStyle(doc, p), "CyriTec_正文公式", StringComparison.Ordinal))
+                if (string.Equals(WordBridge.GetParagraphStyle(doc, p), "GBalritro_正文公式", StringComparison.Ordinal))
                 {
                     firstFormulaIdx = p;
                     break;
@@ -69,7 +69,7 @@ namespace GBTHelper.Diagnostics
             paraCount = (int)doc.Paragraphs.Count;
             for (int s = 1; s <= paraCount; s++)
             {
-                if (string.Equals(WordBridge.GetParagraphStyle(doc, s), "CyriTec_正文公式", StringComparison.Ordinal))
+                if (string.Equals(WordBridge.GetParagraphStyle(doc, s), "GBalritro_正文公式", StringComparison.Ordinal))
                 {
                     // Group 2 holds only the digits, so a chapter-prefixed tag such as "(A.3)"
                     // counts as 3; a formula with no trailing tag is skipped.

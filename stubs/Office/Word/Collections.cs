@@ -41,11 +41,18 @@ namespace Microsoft.Office.Interop.Word
             return list.GetEnumerator();
         }
 
-        public void Add(object Range = null)
+        /// <summary>A new blank paragraph before Range, or at the end of the document.</summary>
+        public Paragraph Add(object Range = null)
         {
             var r = Range as Range;
-            if (r != null) r.InsertParagraphAfter();
-            else new Range(_story, _story.Length - 1, _story.Length - 1).InsertParagraphAfter();
+            if (r == null)
+            {
+                new Range(_story, _story.Length - 1, _story.Length - 1).InsertParagraphAfter();
+                return new Paragraph(_story, _story.Chars[_story.Length - 1]);
+            }
+            int at = r.Story.ParagraphStartAt(r.S);
+            r.Story.Insert(at, "\r", r.RunAt(at), null);
+            return new Paragraph(r.Story, r.Story.Chars[at]);
         }
     }
 

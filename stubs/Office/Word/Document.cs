@@ -202,7 +202,7 @@ namespace Microsoft.Office.Interop.Word
                 for (int i = 1; i <= 9; i++)
                 {
                     ListLevel from = lt.Levels[i], to = copy.Levels[i];
-                    to.Format = from.Format; to.Style = from.Style; to.Start = from.Start;
+                    to.Format = from.Format; to.Style = from.Style; to.Start = from.Start; to.Reset = from.Reset;
                     if (from.Linked != null) to.LinkedStyle = from.Linked;
                 }
             }
@@ -281,7 +281,7 @@ namespace Microsoft.Office.Interop.Word
                         int[] c;
                         if (!counters.TryGetValue(lt, out c)) counters[lt] = c = new int[10];
                         c[level] = c[level] == 0 ? lt.Levels[level].Start : c[level] + 1;
-                        for (int k = level + 1; k <= 9; k++) c[k] = 0;
+                        for (int k = level + 1; k <= 9; k++) if (level <= lt.Levels[k].Reset) c[k] = 0;
                         string text = lt.Levels[level].Format ?? string.Empty;
                         for (int k = 1; k <= 9; k++)
                         {

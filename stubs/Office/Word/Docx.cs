@@ -31,7 +31,8 @@ namespace Microsoft.Office.Interop.Word
             "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>";
         private const string NsDecl =
             " xmlns:w=\"" + WNs + "\" xmlns:r=\"" + RNs + "\" xmlns:m=\"" + MNs + "\" xmlns:v=\"" + VNs + "\" xmlns:o=\"" + ONs +
-            "\" xmlns:wp=\"" + WpNs + "\" xmlns:a=\"" + ANs + "\" xmlns:pic=\"" + PicNs + "\"";
+            "\" xmlns:wp=\"" + WpNs + "\" xmlns:a=\"" + ANs + "\" xmlns:pic=\"" + PicNs +
+            "\" xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\" xmlns:wps=\"http://schemas.microsoft.com/office/word/2010/wordprocessingShape\"";
 
         // ================================================================ save
 
@@ -179,6 +180,7 @@ namespace Microsoft.Office.Interop.Word
                         string text = l.Format ?? string.Empty;
                         for (int k = 1; k <= 9; k++) text = text.Replace("%" + k, "%" + k);
                         sb.Append("<w:lvl w:ilvl=\"" + (i - 1) + "\"><w:start w:val=\"" + l.Start + "\"/><w:numFmt w:val=\"" + fmt + "\"/>");
+                        if (l.Reset != i - 1) sb.Append("<w:lvlRestart w:val=\"" + l.Reset + "\"/>");
                         if (l.Linked != null && IdOf(l.Linked) != null) sb.Append("<w:pStyle w:val=\"" + Esc(IdOf(l.Linked)) + "\"/>");
                         sb.Append("<w:suff w:val=\"" + (Com.I(l.TrailingCharacter) == 1 ? "space" : Com.I(l.TrailingCharacter) == 2 ? "nothing" : "tab") + "\"/>");
                         sb.Append("<w:lvlText w:val=\"" + Esc(text) + "\"/><w:lvlJc w:val=\"left\"/>");
@@ -587,20 +589,40 @@ namespace Microsoft.Office.Interop.Word
                     + "<pic:blipFill><a:blip r:embed=\"" + rid + "\"/><a:stretch><a:fillRect/></a:stretch></pic:blipFill><pic:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"" + cx + "\" cy=\"" + cy + "\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></pic:spPr></pic:pic></a:graphicData></a:graphic></wp:inline></w:drawing>";
             }
 
+            /// <summary>A text box as Word writes it: DrawingML (wps) with a VML fallback; the text direction is bodyPr vert.</summary>
             private string TextBox(Shape s, OpenXmlPart part)
             {
                 var style = string.Format(CultureInfo.InvariantCulture,
                     "position:absolute;margin-left:{0}pt;margin-top:{1}pt;width:{2}pt;height:{3}pt;rotation:{4};mso-position-horizontal-relative:{5};mso-position-vertical-relative:{6}",
                     Com.F(s.Left), Com.F(s.Top), Com.F(s.Width), Com.F(s.Height), Com.F(s.Rotation),
                     Com.I(s.RelativeHorizontalPosition) == 1 ? "page" : "margin", Com.I(s.RelativeVerticalPosition) == 1 ? "page" : "margin");
+                // msoTextOrientation: 2 upward (bottom to top), 3 downward (top to bottom), 4/5 upright vertical.
                 int orient = Com.I(s.TextFrame.Orientation);
+                string vert = orient == 2 ? "vert270" : orient == 3 ? "vert" : orient == 4 || orient == 5 ? "eaVert" : "horz";
+                string flow = orient == 2 ? "layout-flow:vertical;mso-layout-flow-alt:bottom-to-top" : orient == 3 ? "layout-flow:vertical" : orient == 4 || orient == 5 ? "layout-flow:vertical-ideographic" : string.Empty;
                 var inner = new StringBuilder();
                 if (s.Frame != null) WriteStory(s.Frame, part, inner, false);
-                return "<w:pict><v:shape id=\"" + Esc(s.ShapeName) + "\" type=\"#_x0000_t202\" style=\"" + style + "\" filled=\"" + (Com.B(s.Fill.Visible) ? "t" : "f") + "\" stroked=\"" + (Com.B(s.Line.Visible) ? "t" : "f") + "\">"
-                    + "<v:textbox style=\"" + (orient == 2 ? "layout-flow:vertical-ideographic" : orient == 3 || orient == 5 ? "layout-flow:vertical;mso-layout-flow-alt:bottom-to-top" : string.Empty) + "\" inset=\""
+                Func<object, long> emu = v => (long)Math.Round(Com.F(v) * 12700);
+                string rel = Com.I(s.RelativeHorizontalPosition) == 1 ? "page" : "margin", relV = Com.I(s.RelativeVerticalPosition) == 1 ? "page" : "margin";
+                int id = ++_pictures;
+                string drawing = "<w:drawing><wp:anchor distT=\"0\" distB=\"0\" distL=\"0\" distR=\"0\" simplePos=\"0\" relativeHeight=\"" + id + "\" behindDoc=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\">"
+                    + "<wp:simplePos x=\"0\" y=\"0\"/><wp:positionH relativeFrom=\"" + rel + "\"><wp:posOffset>" + emu(s.Left) + "</wp:posOffset></wp:positionH>"
+                    + "<wp:positionV relativeFrom=\"" + relV + "\"><wp:posOffset>" + emu(s.Top) + "</wp:posOffset></wp:positionV>"
+                    + "<wp:extent cx=\"" + emu(s.Width) + "\" cy=\"" + emu(s.Height) + "\"/><wp:effectExtent l=\"0\" t=\"0\" r=\"0\" b=\"0\"/>"
+                    + (Com.I(s.WrapFormat.Type) == 3 ? "<wp:wrapNone/>" : "<wp:wrapSquare wrapText=\"bothSides\"/>")
+                    + "<wp:docPr id=\"" + id + "\" name=\"" + Esc(s.ShapeName) + "\"/><wp:cNvGraphicFramePr/>"
+                    + "<a:graphic><a:graphicData uri=\"http://schemas.microsoft.com/office/word/2010/wordprocessingShape\"><wps:wsp><wps:cNvSpPr txBox=\"1\"/>"
+                    + "<wps:spPr><a:xfrm rot=\"" + (long)Math.Round(Com.F(s.Rotation) * 60000) + "\"><a:off x=\"0\" y=\"0\"/><a:ext cx=\"" + emu(s.Width) + "\" cy=\"" + emu(s.Height) + "\"/></a:xfrm><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom>"
+                    + (Com.B(s.Fill.Visible) ? "<a:solidFill><a:srgbClr val=\"FFFFFF\"/></a:solidFill>" : "<a:noFill/>") + (Com.B(s.Line.Visible) ? "<a:ln><a:solidFill><a:srgbClr val=\"000000\"/></a:solidFill></a:ln>" : "<a:ln><a:noFill/></a:ln>") + "</wps:spPr>"
+                    + "<wps:txbx><w:txbxContent>" + inner + "</w:txbxContent></wps:txbx>"
+                    + "<wps:bodyPr rot=\"0\" vert=\"" + vert + "\" wrap=\"" + (Com.B(s.TextFrame.WordWrap) ? "square" : "none") + "\" lIns=\"" + emu(s.TextFrame.MarginLeft) + "\" tIns=\"" + emu(s.TextFrame.MarginTop) + "\" rIns=\"" + emu(s.TextFrame.MarginRight) + "\" bIns=\"" + emu(s.TextFrame.MarginBottom) + "\"><a:noAutofit/></wps:bodyPr>"
+                    + "</wps:wsp></a:graphicData></a:graphic></wp:anchor></w:drawing>";
+                string pict = "<w:pict><v:shape id=\"" + Esc(s.ShapeName) + "\" type=\"#_x0000_t202\" style=\"" + style + "\" filled=\"" + (Com.B(s.Fill.Visible) ? "t" : "f") + "\" stroked=\"" + (Com.B(s.Line.Visible) ? "t" : "f") + "\">"
+                    + "<v:textbox style=\"" + flow + "\" inset=\""
                     + Com.F(s.TextFrame.MarginLeft).ToString(CultureInfo.InvariantCulture) + "pt," + Com.F(s.TextFrame.MarginTop).ToString(CultureInfo.InvariantCulture) + "pt,"
                     + Com.F(s.TextFrame.MarginRight).ToString(CultureInfo.InvariantCulture) + "pt," + Com.F(s.TextFrame.MarginBottom).ToString(CultureInfo.InvariantCulture) + "pt\"><w:txbxContent>"
                     + inner + "</w:txbxContent></v:textbox>" + (Com.I(s.WrapFormat.Type) == 3 ? "<w10:wrap xmlns:w10=\"urn:schemas-microsoft-com:office:word\" type=\"none\"/>" : string.Empty) + "</v:shape></w:pict>";
+                return "<mc:AlternateContent><mc:Choice Requires=\"wps\">" + drawing + "</mc:Choice><mc:Fallback>" + pict + "</mc:Fallback></mc:AlternateContent>";
             }
         }
     }

@@ -166,6 +166,7 @@ namespace Microsoft.Office.Interop.Word
                         string fmt = Val(lvl.Element(W + "numFmt"));
                         l.Style = fmt == "upperRoman" ? 1 : fmt == "lowerRoman" ? 2 : fmt == "upperLetter" ? 3 : fmt == "lowerLetter" ? 4 : fmt == "bullet" ? 23 : 0;
                         l.Format = Val(lvl.Element(W + "lvlText")) ?? string.Empty;
+                        if (lvl.Element(W + "lvlRestart") != null) l.Reset = int.Parse(Val(lvl.Element(W + "lvlRestart")));
                         string suff = Val(lvl.Element(W + "suff"));
                         l.TrailingCharacter = suff == "space" ? 1 : suff == "nothing" ? 2 : 0;
                         string ps = Val(lvl.Element(W + "pStyle"));
@@ -584,7 +585,7 @@ namespace Microsoft.Office.Interop.Word
             {
                 var props = new Props();
                 ReadRPr(r.Element(W + "rPr"), props);
-                foreach (XElement x in r.Elements())
+                foreach (XElement x in r.Elements().SelectMany(e => e.Name.LocalName == "AlternateContent" ? e.Elements().Where(c => c.Name.LocalName == "Fallback").SelectMany(c => c.Elements()) : new[] { e }))
                 {
                     string n = x.Name.LocalName;
                     if (x.Name.Namespace != W) continue;
@@ -686,7 +687,7 @@ namespace Microsoft.Office.Interop.Word
                     s.Props["FillVisible"] = (string)vshape.Attribute("filled") == "f" ? 0 : -1;
                     s.Props["LineVisible"] = (string)vshape.Attribute("stroked") == "f" ? 0 : -1;
                     string tbStyle = (string)textbox.Attribute("style") ?? string.Empty;
-                    s.Props["Orientation"] = tbStyle.Contains("vertical-ideographic") ? 2 : tbStyle.Contains("layout-flow:vertical") ? 3 : 1;
+                    s.Props["Orientation"] = tbStyle.Contains("vertical-ideographic") ? 4 : tbStyle.Contains("bottom-to-top") ? 2 : tbStyle.Contains("layout-flow:vertical") ? 3 : 1;
                     string inset = (string)textbox.Attribute("inset");
                     if (inset != null)
                     {

@@ -42,7 +42,7 @@ namespace Microsoft.Office.Interop.Word
                 ListTemplate copy = temp.ListTemplateList.Add(lt.Outline, lt.TemplateName);
                 for (int i = 1; i <= 9; i++)
                 {
-                    copy.Levels[i].Format = lt.Levels[i].Format; copy.Levels[i].Style = lt.Levels[i].Style; copy.Levels[i].Start = lt.Levels[i].Start;
+                    copy.Levels[i].Format = lt.Levels[i].Format; copy.Levels[i].Style = lt.Levels[i].Style; copy.Levels[i].Start = lt.Levels[i].Start; copy.Levels[i].Reset = lt.Levels[i].Reset;
                     if (lt.Levels[i].Linked != null) copy.Levels[i].LinkedStyle = lt.Levels[i].Linked;
                 }
                 listMap[lt] = copy;

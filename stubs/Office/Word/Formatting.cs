@@ -297,10 +297,17 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public partial class ParagraphFormat
+    /// <summary>Late-bound callers may write Borders(-3), as COM hands the index on to the collection.</summary>
+    public partial class ParagraphFormat : System.Dynamic.DynamicObject
     {
         internal readonly FormatHost Host;
         internal ParagraphFormat(FormatHost host) { Host = host; }
+
+        public override bool TryInvokeMember(System.Dynamic.InvokeMemberBinder binder, object[] args, out object result)
+        {
+            result = binder.Name == "Borders" && args.Length == 1 ? Borders.Item(args[0]) : null;
+            return result != null;
+        }
 
         private object Pt(string key) { return Com.F(Host.Get(key)); }
         private object Int(string key) { return Com.I(Host.Get(key)); }
@@ -515,11 +522,13 @@ namespace Microsoft.Office.Interop.Word
         internal int Style;                    // WdListNumberStyle: 0 arabic, 1 upper roman, 2 lower roman, 3 upper letter, 4 lower letter, 23 bullet
         internal int Start = 1;
         internal string Linked;
+        internal int Reset;                    // the level whose number restarts this one (0: never)
 
         internal ListLevel(ListTemplate template, int level)
         {
             Template = template;
             Level = level;
+            Reset = level - 1;
             var parts = new List<string>();
             for (int i = 1; i <= level; i++) parts.Add("%" + i);
             Format = template.Outline ? string.Join(".", parts.ToArray()) : "%" + level + ".";
@@ -534,7 +543,7 @@ namespace Microsoft.Office.Interop.Word
         public object TextPosition { get; set; } = 0f;
         public object TabPosition { get; set; } = 0f;
         public object Alignment { get; set; } = 0;
-        public object ResetOnHigher { get; set; } = 0;
+        public object ResetOnHigher { get { return Reset; } set { Reset = Com.I(value); Template.Doc.Touch(); } }
         public Font Font { get { return new Font(new PropsHost(_font, Template.Doc)); } }
         private readonly Props _font = new Props();
 

@@ -313,9 +313,10 @@ namespace Microsoft.Office.Interop.Word
             foreach (var a in Anchors().ToList())
             {
                 int s = a.AnchorStart, e = a.AnchorEnd;
-                if (ReferenceEquals(a, grower) || a is TableData)  // text at a table's start goes into its first cell
+                // Text at a table's start goes into its first cell, text at an empty equation into it.
+                if (ReferenceEquals(a, grower) || a is TableData || (a is OMath && s == pos && e == pos))
                 {
-                    if (e > pos || (e == pos && ReferenceEquals(a, grower))) a.AnchorEnd = e + n;
+                    if (e > pos || (e == pos && (ReferenceEquals(a, grower) || !(a is TableData)))) a.AnchorEnd = e + n;
                     if (s > pos) a.AnchorStart = s + n;
                     continue;
                 }

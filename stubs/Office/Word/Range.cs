@@ -255,6 +255,14 @@ namespace Microsoft.Office.Interop.Word
                 Moved();
                 return d;
             }
+            // Deleting whole paragraphs up to the final mark removes the mark before them; the final mark takes its formatting.
+            if (E >= Story.Length && S > 0 && Story.Chars[S - 1].C == '\r' && Story.Chars[S - 1].Cell == null)
+            {
+                Ch final = Story.Chars[Story.Length - 1], before = Story.Chars[S - 1];
+                final.Para = before.Para == null ? new Props() : before.Para.Clone();
+                final.Run = before.Run.Clone();
+                S--;
+            }
             int removed = Story.Delete(S, E);
             Moved();
             return removed;
@@ -290,7 +298,7 @@ namespace Microsoft.Office.Interop.Word
             if (dir == 0)
             {
                 // Collapsing past the final paragraph mark stops before it.
-                if (E == Story.Length && E > S) E = Story.Length - 1 < S ? S : E;
+                if (E == Story.Length && E > S) E = Math.Max(S, Story.Length - 1);
                 S = E;
             }
             else E = S;

@@ -120,6 +120,7 @@ namespace Microsoft.Office.Interop.Word
         public FillFormat Fill { get { return new FillFormat(Props, "Fill"); } }
         public FillFormat Line { get { return new FillFormat(Props, "Line"); } }
         public TextFrame TextFrame { get { if (Frame == null) throw Com.Fail("该形状没有文本框。"); return new TextFrame(this); } }
+        public TextFrame TextFrame2 { get { return TextFrame; } }
 
         public void Delete()
         {
@@ -271,7 +272,7 @@ namespace Microsoft.Office.Interop.Word
         {
             _story = story;
             int e = Math.Max(end, start + 1);
-            _items = story.Doc.OMathList.Where(m => m.Story == story && m.AnchorEnd > start && m.AnchorStart < e).OrderBy(m => m.AnchorStart).ToList();
+            _items = story.Doc.OMathList.Where(m => m.Story == story && (m.AnchorEnd > start && m.AnchorStart < e || m.AnchorStart == m.AnchorEnd && m.AnchorStart >= start && m.AnchorStart <= end)).OrderBy(m => m.AnchorStart).ToList();
         }
 
         public int Count { get { return _items.Count; } }
@@ -288,7 +289,8 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>Turn the range's text into an equation.</summary>
         public Range Add(Range Range)
         {
-            var m = new OMath(Range.Story, Range.S, Range.E);
+            int end = Range.E > Range.S && Range.Story.Chars[Range.E - 1].EndsParagraph ? Range.E - 1 : Range.E;  // the paragraph mark stays outside
+            var m = new OMath(Range.Story, Range.S, end);
             Range.Story.Doc.OMathList.Add(m);
             Range.Story.Changed();
             return m.Range;

@@ -40,6 +40,8 @@ namespace Microsoft.Office.Interop.Word
             Ch host = story.TerminatorAt(Range.S);
             if (Range.E > Range.S) story.Delete(Range.S, Range.E);
             int at = story.ParagraphStartAt(Range.S);
+            // Inside a paragraph the text before the point stays above the table.
+            if (at < Range.S) { story.Insert(Range.S, "\r", Range.RunAt(Range.S), null); at = Range.S; }
             var t = new TableData { Story = story, AnchorStart = at, AnchorEnd = at };
             t.Borders["Border-1Style"] = 1; t.Borders["Border-2Style"] = 1; t.Borders["Border-3Style"] = 1;
             t.Borders["Border-4Style"] = 1; t.Borders["Border-5Style"] = 1; t.Borders["Border-6Style"] = 1;
@@ -370,7 +372,23 @@ namespace Microsoft.Office.Interop.Word
                 return _c.Table.Borders["Border" + mapped + m.Groups[2].Value];
             }
 
-            public override void Set(string key, object value) { _c.Mark.Cell.CellProps[key] = value; _c.Story.Changed(); }
+            public override void Set(string key, object value)
+            {
+                // A cell's inside lines are those of its edges that lie inside the table.
+                var m = System.Text.RegularExpressions.Regex.Match(key, @"^Border-([56])(\w+)$");
+                if (!m.Success) _c.Mark.Cell.CellProps[key] = value;
+                else if (m.Groups[1].Value == "5")
+                {
+                    if (_c.RowIndex > 1) _c.Mark.Cell.CellProps["Border-1" + m.Groups[2].Value] = value;
+                    if (_c.RowIndex < _c.Table.Rows.Count) _c.Mark.Cell.CellProps["Border-3" + m.Groups[2].Value] = value;
+                }
+                else
+                {
+                    if (_c.ColumnIndex > 1) _c.Mark.Cell.CellProps["Border-2" + m.Groups[2].Value] = value;
+                    if (_c.ColumnIndex < _c.RowCells.Count) _c.Mark.Cell.CellProps["Border-4" + m.Groups[2].Value] = value;
+                }
+                _c.Story.Changed();
+            }
         }
     }
 
