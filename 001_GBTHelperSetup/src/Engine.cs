@@ -41,10 +41,10 @@ namespace GBTHelper.Setup
             "https://go.microsoft.com/fwlink/?LinkId=140384",
         };
 
-        private const int MoveFileDelayUntilReboot = 4;
+        internal const int MoveFileDelayUntilReboot = 4;
 
         [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern bool MoveFileEx(string existingFileName, string newFileName, int flags);
+        internal static extern bool MoveFileEx(string existingFileName, string newFileName, int flags);
 
         /// <summary>当前系统界面语言是否为简体中文</summary>
         public static bool IsChineseSimplified
