@@ -313,8 +313,8 @@ namespace Microsoft.Office.Interop.Word
             foreach (var a in Anchors().ToList())
             {
                 int s = a.AnchorStart, e = a.AnchorEnd;
-                // Text at a table's start goes into its first cell, text at an empty equation into it.
-                if (ReferenceEquals(a, grower) || a is TableData || (a is OMath && s == pos && e == pos))
+                // Text at a table's start goes into its first cell, text at an empty equation or content control into it.
+                if (ReferenceEquals(a, grower) || a is TableData || ((a is OMath || a is ContentControl) && s == pos && e == pos))
                 {
                     if (e > pos || (e == pos && (ReferenceEquals(a, grower) || !(a is TableData)))) a.AnchorEnd = e + n;
                     if (s > pos) a.AnchorStart = s + n;
@@ -344,7 +344,7 @@ namespace Microsoft.Office.Interop.Word
             Func<IAnchored, bool> covered = a => start <= a.AnchorStart && a.AnchorEnd <= end
                 && (a.AnchorStart < a.AnchorEnd || (start < a.AnchorStart && a.AnchorEnd < end));
             Fields.RemoveAll(f => covered(f));
-            Controls.RemoveAll(c => covered(c));
+            Controls.RemoveAll(c => covered(c) && (start < c.AnchorStart || c.AnchorEnd < end));  // deleting just its content keeps a control
             Links.RemoveAll(h => covered(h));
             Doc.OMathList.RemoveAll(m => m.Story == this && covered(m));
             var goneSet = new HashSet<int>(gone);

@@ -214,16 +214,19 @@ namespace Microsoft.Office.Interop.Word
 
         public void InsertBefore(string Text)
         {
-            Story.Insert(S, Text, RunAt(S), this);
+            int at = S, end = E;
+            var owners = Story.Controls.Where(c => c.AnchorStart == at && c.AnchorEnd == end && at < end).ToList();
+            int n = Story.Insert(S, Text, RunAt(S), this);
+            foreach (ContentControl c in owners) c.AnchorStart = at;   // a control's own range grows, as in Word
             Moved();
         }
 
         public void InsertAfter(string Text)
         {
-            int at = Math.Min(E, Story.Length - 1);
-            bool wasCollapsed = S == E;
-            Story.Insert(at, Text, RunAt(at), this);
-            if (wasCollapsed && at == S) { /* a collapsed range grows over the text */ }
+            int at = Math.Min(E, Story.Length - 1), start = S;
+            var owners = Story.Controls.Where(c => c.AnchorStart == start && c.AnchorEnd == at && start < at).ToList();
+            int n = Story.Insert(at, Text, RunAt(at), this);
+            foreach (ContentControl c in owners) c.AnchorEnd = at + n;
             Moved();
         }
 
