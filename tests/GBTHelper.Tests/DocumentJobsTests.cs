@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using GBTHelper.Core;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace GBTHelper.Tests
+{
+    /// <summary>Start, GB styles, new document from a template, cover, pages, save under the standard's name.</summary>
+    public class DocumentJobsTests : IDisposable
+    {
+        public void Dispose() { Ui.Run(Docs.CloseAll); }
+
+        [Fact]
+        public void HostLoadsTheRibbonTabWithACallbackAndIconForEveryButton()
+        {
+            Assert.Equal("标准助手", Ui.Host.TabLabel);
+            var ribbon = Ui.Host.Ribbon.GetType();
+            foreach (var c in Ui.Host.AllControls().Where(c => c.OnAction != null))
+            {
+                Assert.NotNull(ribbon.GetMethod(c.OnAction));
+                // Mono cannot make the OLE picture the callback hands Word, so the icon is checked where it is drawn.
+                Assert.True(Ui.Run(() => global::GBTHelper.Ui.RibbonIcons.Get(c.Id)) != null, c.Id);
+            }
+        }
+
+        [Fact]
+        public void InstallStylesCreatesTheGbStylesAndASecondClickFindsThemThere()
+        {
+            Word.Document doc = Ui.Run(() => Ui.App.Documents.Add());
+            Ui.Click("btnInstallStyles");
+            int gb = Ui.Run(() => doc.Styles.Cast<Word.Style>().Count(s => s.NameLocal.StartsWith("GBalritro_", StringComparison.Ordinal)));
+            Assert.True(gb >= 60, gb + " GB styles");
+            Ui.Click("btnInstallStyles");
+            Assert.Contains("已是最新", Ui.Dialogs.Single());
+        }
+
+        [Fact]
+        public void ApplyStyleSetsTheSelectedParagraphsStyleAndInstallsTheStylesFirst()
+        {
+            Word.Document doc = Ui.Run(() =>
+            {
+                Word.Document d = Ui.App.Documents.Add();
+                d.Content.Text = "范围";
+                Docs.Select(d, 1);
+                return d;
+            });
+            Ui.Click("styChapter");
+            Assert.Equal("GBalritro_章标题", Ui.Run(() => Docs.Style(doc.Paragraphs[1])));
+            Assert.Equal("1 范围", Ui.Run(() => Docs.Shown(doc.Paragraphs[1])));
+        }
+
+        [Fact]
+        public void BuildSkeletonMakesCoverContentsForewordBodyAndAnnexFromTheChosenTemplate()
+        {
+            Word.Document doc = Docs.Skeleton("国家标准");
+            var shown = Ui.Run(() => Docs.Paragraphs(doc).Select(Docs.Shown).ToList());
+            Assert.Contains("中华人民共和国国家标准", shown);
+            Assert.Contains("目次", shown);
+            Assert.Contains("前言", shown);
+            Assert.Contains("1 范围", shown);
+            Assert.Contains(shown, s => s.StartsWith("附录A", StringComparison.Ordinal));
+            Assert.Equal(1, Ui.Run(() => doc.TablesOfContents.Count));
+            Assert.Equal(new[] { "GBTHelper/ImplDate", "GBTHelper/PublishDate" },
+                Ui.Run(() => doc.ContentControls.Cast<Word.ContentControl>().Where(c => (int)c.Type == (int)Word.WdContentControlType.wdContentControlDate).Select(c => c.Tag).OrderBy(t => t).ToArray()));
+        }
+
+        [Fact]
+        public void CoverParagraphWritesBackTheConfirmedLineSpacingAndAlignment()
+        {
+            Word.Document doc = Docs.Skeleton();
+            Ui.Run(() => Docs.Select(doc, 7));
+            Func<Form, bool> confirm = f =>
+            {
+                Ui.Field<ComboBox>(f, "_scope").SelectedIndex = 0;
+                Ui.Field<ComboBox>(f, "_rule").SelectedIndex = 4;
+                Ui.Field<ComboBox>(f, "_align").SelectedIndex = 2;
+                f.BeginInvoke((MethodInvoker)delegate { Ui.All(f).OfType<Button>().First(b => b.Text == "确定").PerformClick(); });
+                return true;
+            };
+            Ui.Click("btnCoverParagraph", confirm);
+            Assert.Equal(Word.WdLineSpacing.wdLineSpaceDouble, Ui.Run(() => (Word.WdLineSpacing)doc.Paragraphs[7].Format.LineSpacingRule));
+            Assert.Equal(Word.WdParagraphAlignment.wdAlignParagraphCenter, Ui.Run(() => (Word.WdParagraphAlignment)doc.Paragraphs[7].Alignment));
+        }
+
+        [Fact]
+        public void BuildPageOnceAndDeleteItOnce()
+        {
+            Word.Document doc = Docs.Skeleton();
+            Func<bool> hasIntro = () => Ui.Run(() => Docs.Paragraphs(doc).Any(p => Docs.Text(p) == "引言"));
+            Ui.Click("btnPage_intro");
+            Assert.True(hasIntro());
+            Ui.Click("btnPage_intro");
+            Assert.Contains("已经有引言页", Ui.Dialogs.Single());
+            Ui.Click("btnDel_intro", "Yes");
+            Assert.False(hasIntro());
+            Ui.Click("btnDel_intro");
+            Assert.Contains("没有找到", Ui.Dialogs.Single());
+        }
+
+        [Fact]
+        public void SaveAsStandardNameProposesTheCoverNameAndReopensTheSavedFile()
+        {
+            Word.Document doc = Docs.Skeleton();
+            string folder = Env.Temp("save");
+            Ui.Run(() =>
+            {
+                doc.SaveAs2(Path.Combine(folder, "draft.docx"));
+                doc = Ui.App.ActiveDocument;
+                doc.ContentControls.Cast<Word.ContentControl>().First(c => c.Tag == "StdName").Range.Text = "饲料添加剂　维生素A";
+            });
+            Ui.Click("btnSaveAsName", "Save");
+            string saved = Path.Combine(folder, "饲料添加剂　维生素A.docx");
+            Assert.True(File.Exists(saved));
+            Assert.Equal(saved, Ui.Run(() => Ui.App.ActiveDocument.FullName));
+            Assert.Contains(Ui.Run(() => Docs.Paragraphs(Ui.App.ActiveDocument).Select(Docs.Text).ToList()), t => t == "饲料添加剂　维生素A");
+        }
+
+        [Fact]
+        public void SaveAsStandardNameRefusesWhileTheNameIsStillThePlaceholder()
+        {
+            Docs.Skeleton();
+            Ui.Click("btnSaveAsName");
+            Assert.Contains("占位", Ui.Dialogs.Single());
+        }
+
+        [Fact]
+        public void ProtectLayoutShowsItsNotice()
+        {
+            Docs.Skeleton();
+            Ui.Click("btnProtectLayout");
+            Assert.Contains("没有锁定功能", Ui.Dialogs.Single());
+        }
+
+        [Fact]
+        public void LeavingTheCoverNameSyncsTheBodyNameLine()
+        {
+            Word.Document doc = Docs.Skeleton();
+            Ui.Run(() =>
+            {
+                Word.ContentControl name = doc.ContentControls.Cast<Word.ContentControl>().First(c => c.Tag == "StdName");
+                doc.Range(name.Range.Start, name.Range.Start).Select();
+                name.Range.Text = "饲料添加剂　维生素A";
+                Docs.Select(doc, doc.Paragraphs.Count);
+            });
+            int bodyName = Ui.Run(() => Docs.IndexOf(doc, p => Docs.Style(p) == "GBalritro_正文标准名称"));
+            Assert.Equal("饲料添加剂　维生素A", Ui.Run(() => Docs.Text(doc.Paragraphs[bodyName])));
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using WordStandIn;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace GBTHelper.Tests
+{
+    /// <summary>
+    /// The Word stand-in with the add-in loaded, started once on its own UI thread (Word hosts one add-in per
+    /// process). Run executes test code on that thread; the dialogs it opens are answered from a timer: each
+    /// answer is a button or radio button text (prefix), or a handler that returns true once it has dealt with
+    /// the form; with no answer left the form's accept / OK / Yes button is clicked.
+    /// </summary>
+    internal static class Ui
+    {
+        private static readonly Control Invoker;
+        private static readonly Queue<object> Answers = new Queue<object>();
+        private static readonly Dictionary<Form, DateTime> Clicked = new Dictionary<Form, DateTime>();
+        private static readonly Dictionary<Form, Button> LastButton = new Dictionary<Form, Button>();
+
+        public static readonly AddInHost Host;
+        /// <summary>Caption and text of each modal dialog seen during the last Run.</summary>
+        public static readonly List<string> Dialogs = new List<string>();
+        /// <summary>Type names of every form shown since the host started.</summary>
+        public static readonly List<string> FormsSeen = new List<string>();
+
+        static Ui()
+        {
+            Env.Init();
+            Control invoker = null;
+            AddInHost host = null;
+            Exception failure = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    invoker = new Control();
+                    invoker.CreateControl();
+                    var timer = new System.Windows.Forms.Timer { Interval = 150 };
+                    timer.Tick += delegate { Answer(); };
+                    timer.Start();
+                    host = AddInHost.Start();
+                }
+                catch (Exception ex) { failure = ex; }
+                ready.Set();
+                Application.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+            if (failure != null) throw failure;
+            Invoker = invoker;
+            Host = host;
+        }
+
+        public static Word.Application App { get { return Host.Application; } }
+
+        public static T Run<T>(Func<T> body, params object[] answers)
+        {
+            T result = default(T);
+            ExceptionDispatchInfo error = null;
+            lock (Answers)
+            {
+                Answers.Clear();
+                foreach (object a in answers) Answers.Enqueue(a);
+                Dialogs.Clear();
+            }
+            Invoker.Invoke((MethodInvoker)delegate
+            {
+                try { result = body(); }
+                catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+            });
+            if (error != null) error.Throw();
+            return result;
+        }
+
+        public static void Run(Action body, params object[] answers)
+        {
+            Run<object>(() => { body(); return null; }, answers);
+        }
+
+        /// <summary>A ribbon click as Word makes it.</summary>
+        public static void Click(string id, params object[] answers)
+        {
+            Run(() => Host.Click(id), answers);
+        }
+
+        /// <summary>Pumps the UI thread for a while (background work that posts back to it).</summary>
+        public static void Wait(int milliseconds)
+        {
+            var until = DateTime.Now.AddMilliseconds(milliseconds);
+            Run(() => { while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); } });
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        public static IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c)) yield return d;
+            }
+        }
+
+        private static void Answer()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!f.Visible) continue;
+                string type = f.GetType().Name;
+                if (!FormsSeen.Contains(type)) FormsSeen.Add(type);
+                if (!f.Modal) continue;
+                DateTime last;
+                if (Clicked.TryGetValue(f, out last))
+                {
+                    // Mono's message box can miss a click made while another dialog opens over it: click again.
+                    Button again;
+                    if ((DateTime.Now - last).TotalSeconds > 1.5 && LastButton.TryGetValue(f, out again))
+                    {
+                        Clicked[f] = DateTime.Now;
+                        f.BeginInvoke((MethodInvoker)delegate { again.PerformClick(); });
+                    }
+                    continue;
+                }
+                lock (Answers) Dialogs.Add(f.Text + "：" + Describe(f));
+                Button button = null;
+                bool handled = false;
+                lock (Answers)
+                {
+                    while (Answers.Count > 0 && button == null && !handled)
+                    {
+                        object a = Answers.Peek();
+                        var handler = a as Func<Form, bool>;
+                        if (handler != null)
+                        {
+                            if (!handler(f)) break;
+                            Answers.Dequeue();
+                            handled = true;
+                            break;
+                        }
+                        string text = (string)a;
+                        RadioButton radio = All(f).OfType<RadioButton>().FirstOrDefault(r => r.Text == text);
+                        if (radio != null) { radio.Checked = true; Answers.Dequeue(); continue; }
+                        button = All(f).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text.Replace("&", "").StartsWith(text, StringComparison.Ordinal));
+                        if (button != null) Answers.Dequeue();
+                        else break;
+                    }
+                }
+                if (handled) { Clicked[f] = DateTime.Now; continue; }
+                if (button == null)
+                {
+                    List<Button> buttons = All(f).OfType<Button>().Where(b => b.Visible).ToList();
+                    button = (f.AcceptButton as Button) ?? buttons.FirstOrDefault(b => b.DialogResult == DialogResult.OK || b.DialogResult == DialogResult.Yes) ?? buttons.FirstOrDefault();
+                }
+                Clicked[f] = DateTime.Now;
+                if (button == null) { f.BeginInvoke((MethodInvoker)f.Close); continue; }
+                LastButton[f] = button;
+                Button chosen = button;
+                f.BeginInvoke((MethodInvoker)delegate { chosen.PerformClick(); });
+            }
+        }
+
+        private static string Describe(Form f)
+        {
+            var sb = new StringBuilder();
+            foreach (Control c in All(f)) if ((c is Label || c is TextBox) && !string.IsNullOrEmpty(c.Text)) sb.Append(c.Text).Append(' ');
+            // Mono's message box paints its text from a field.
+            foreach (FieldInfo fi in f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (fi.FieldType == typeof(string) && fi.DeclaringType == f.GetType()) sb.Append((string)fi.GetValue(f)).Append(' ');
+            return sb.ToString().Replace("\r\n", " ").Trim();
+        }
+    }
+}
