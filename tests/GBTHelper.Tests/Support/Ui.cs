@@ -122,54 +122,60 @@ namespace GBTHelper.Tests
                 string type = f.GetType().Name;
                 if (!FormsSeen.Contains(type)) FormsSeen.Add(type);
                 if (!f.Modal) continue;
-                DateTime last;
-                if (Clicked.TryGetValue(f, out last))
+                bool first = !Clicked.ContainsKey(f);
+                if (first) lock (Answers) Dialogs.Add(f.Text + "：" + Describe(f));
+                else if ((DateTime.Now - Clicked[f]).TotalMilliseconds < 600) continue;
+                Button button;
+                bool handled = TakeAnswer(f, out button);
+                if (!handled && button == null)
                 {
-                    // Mono's message box can miss a click made while another dialog opens over it: click again.
                     Button again;
-                    if ((DateTime.Now - last).TotalSeconds > 1.5 && LastButton.TryGetValue(f, out again))
+                    if (!first)
                     {
-                        Clicked[f] = DateTime.Now;
-                        f.BeginInvoke((MethodInvoker)delegate { again.PerformClick(); });
+                        // Mono's message box can miss a click made while another dialog opens over it: click again.
+                        if (type.Contains("MessageBox") && (DateTime.Now - Clicked[f]).TotalSeconds > 1.5 && LastButton.TryGetValue(f, out again)) button = again;
+                        else continue;
                     }
-                    continue;
-                }
-                lock (Answers) Dialogs.Add(f.Text + "：" + Describe(f));
-                Button button = null;
-                bool handled = false;
-                lock (Answers)
-                {
-                    while (Answers.Count > 0 && button == null && !handled)
+                    else
                     {
-                        object a = Answers.Peek();
-                        var handler = a as Func<Form, bool>;
-                        if (handler != null)
-                        {
-                            if (!handler(f)) break;
-                            Answers.Dequeue();
-                            handled = true;
-                            break;
-                        }
-                        string text = (string)a;
-                        RadioButton radio = All(f).OfType<RadioButton>().FirstOrDefault(r => r.Text == text);
-                        if (radio != null) { radio.Checked = true; Answers.Dequeue(); continue; }
-                        button = All(f).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text.Replace("&", "").StartsWith(text, StringComparison.Ordinal));
-                        if (button != null) Answers.Dequeue();
-                        else break;
+                        List<Button> buttons = All(f).OfType<Button>().Where(b => b.Visible).ToList();
+                        button = (f.AcceptButton as Button) ?? buttons.FirstOrDefault(b => b.DialogResult == DialogResult.OK || b.DialogResult == DialogResult.Yes) ?? buttons.FirstOrDefault();
                     }
-                }
-                if (handled) { Clicked[f] = DateTime.Now; continue; }
-                if (button == null)
-                {
-                    List<Button> buttons = All(f).OfType<Button>().Where(b => b.Visible).ToList();
-                    button = (f.AcceptButton as Button) ?? buttons.FirstOrDefault(b => b.DialogResult == DialogResult.OK || b.DialogResult == DialogResult.Yes) ?? buttons.FirstOrDefault();
                 }
                 Clicked[f] = DateTime.Now;
+                if (handled) continue;
                 if (button == null) { f.BeginInvoke((MethodInvoker)f.Close); continue; }
                 LastButton[f] = button;
                 Button chosen = button;
                 f.BeginInvoke((MethodInvoker)delegate { chosen.PerformClick(); });
             }
+        }
+
+        /// <summary>Takes the answers that fit this form: radio buttons to check, then a button to click or a handler.</summary>
+        private static bool TakeAnswer(Form f, out Button button)
+        {
+            button = null;
+            lock (Answers)
+            {
+                while (Answers.Count > 0)
+                {
+                    object a = Answers.Peek();
+                    var handler = a as Func<Form, bool>;
+                    if (handler != null)
+                    {
+                        if (!handler(f)) return false;
+                        Answers.Dequeue();
+                        return true;
+                    }
+                    string text = (string)a;
+                    RadioButton radio = All(f).OfType<RadioButton>().FirstOrDefault(r => r.Text == text);
+                    if (radio != null) { radio.Checked = true; Answers.Dequeue(); continue; }
+                    button = All(f).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text.Replace("&", "").StartsWith(text, StringComparison.Ordinal));
+                    if (button != null) Answers.Dequeue();
+                    return false;
+                }
+            }
+            return false;
         }
 
         private static string Describe(Form f)
