@@ -89,7 +89,19 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public Font Font { get { return new Font(new RangeFontHost(this)); } set { } }
-        public ParagraphFormat ParagraphFormat { get { return new ParagraphFormat(new RangeParaHost(this)); } set { } }
+        public ParagraphFormat ParagraphFormat
+        {
+            get { return new ParagraphFormat(new RangeParaHost(this)); }
+            set
+            {
+                // Assigning a paragraph's format copies its direct paragraph formatting (style included).
+                var from = value == null ? null : value.Host as RangeParaHost;
+                if (from == null) return;
+                Props source = from.Range.Terminators().First().Para;
+                foreach (Ch t in Terminators()) t.Para = source == null ? new Props() : source.Clone();
+                Story.Changed();
+            }
+        }
 
         public object Bold { get { return Font.Bold; } set { Font.Bold = value; } }
         public object Italic { get { return Font.Italic; } set { Font.Italic = value; } }
@@ -610,6 +622,7 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Range _r;
         public RangeParaHost(Range r) { _r = r; }
+        internal Range Range { get { return _r; } }
 
         public override object Get(string key)
         {
