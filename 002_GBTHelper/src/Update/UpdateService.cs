@@ -77,11 +77,12 @@ namespace GBTHelper.Update
             string url = FeedUrl;
             try
             {
-                UpdateInfo info;
+                UpdateInfo info = null;
                 using (var response = Open(url))
                 using (var stream = response.GetResponseStream())
                 {
-                    info = (UpdateInfo)new DataContractJsonSerializer(typeof(UpdateInfo)).ReadObject(stream);
+                    try { info = (UpdateInfo)new DataContractJsonSerializer(typeof(UpdateInfo)).ReadObject(stream); }
+                    catch (SerializationException) { }
                 }
                 Version online;
                 if (info == null || !Version.TryParse(info.Version, out online))

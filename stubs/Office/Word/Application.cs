@@ -39,7 +39,9 @@ namespace Microsoft.Office.Interop.Word
         private bool _visible = true;
         private bool _screenUpdating = true;
         public object DisplayAlerts { get; set; } = 0;
-        public string StatusBar { get; set; } = string.Empty;
+        private string _statusBar = string.Empty;
+        /// <summary>The status bar text; assigning false hands the bar back (it goes empty).</summary>
+        public object StatusBar { get { return _statusBar; } set { _statusBar = value is bool ? string.Empty : Convert.ToString(value) ?? string.Empty; } }
         public object WindowState { get; set; } = 0;
         public Options Options { get; private set; }
         public UndoRecord UndoRecord { get { return Undo; } }
