@@ -65,14 +65,20 @@ namespace GBTHelper.Tests
 
         public static T Run<T>(Func<T> body, params object[] answers)
         {
-            T result = default(T);
-            ExceptionDispatchInfo error = null;
             lock (Answers)
             {
                 Answers.Clear();
                 foreach (object a in answers) Answers.Enqueue(a);
                 Dialogs.Clear();
             }
+            return Read(body);
+        }
+
+        /// <summary>Runs on the UI thread and keeps the dialogs seen so far.</summary>
+        public static T Read<T>(Func<T> body)
+        {
+            T result = default(T);
+            ExceptionDispatchInfo error = null;
             Invoker.Invoke((MethodInvoker)delegate
             {
                 try { result = body(); }
@@ -97,7 +103,7 @@ namespace GBTHelper.Tests
         public static void Wait(int milliseconds)
         {
             var until = DateTime.Now.AddMilliseconds(milliseconds);
-            Run(() => { while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); } });
+            Read<object>(() => { while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); } return null; });
         }
 
         public static T Field<T>(object owner, string name)
