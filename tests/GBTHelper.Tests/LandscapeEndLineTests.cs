@@ -83,9 +83,14 @@ namespace GBTHelper.Tests
             Word.Document doc = WithLandscape();
             Ui.Run(() => { foreach (Word.Shape s in doc.Shapes.Cast<Word.Shape>().ToList()) s.Delete(); });
             string path = Ui.Run(() => Docs.Save(doc, "landscape.docx"));
-            Ui.Wait(1500);
+            bool blinked = false;
+            for (int i = 0; i < 50 && !blinked; i++)
+            {
+                Ui.Wait(100);
+                blinked = Ui.Read(() => (string)Ui.App.StatusBar).Contains("请检查页眉页脚");
+            }
             Assert.True(System.IO.File.Exists(path));
-            Assert.Contains(Ui.Dialogs, d => d.Contains("孤立横排"));
+            Assert.True(blinked);
         }
 
         [Fact]

@@ -80,7 +80,8 @@ namespace GBTHelper.Tests
             Ui.Run(() =>
             {
                 Form toast = Application.OpenForms.Cast<Form>().Last(f => f is UpdateToastForm);
-                Ui.All(toast).OfType<Button>().First(b => b.Text == "跳过此版本").PerformClick();
+                Button skip = Ui.All(toast).OfType<Button>().First(b => b.Text == "跳过此版本");
+                typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(skip, new object[] { EventArgs.Empty });
             });
             Assert.Equal("1.1.0", UpdateService.GetState("skipped"));
         }

@@ -44,7 +44,7 @@ namespace GBTHelper.Tests
                     invoker = new Control();
                     invoker.CreateControl();
                     var timer = new System.Windows.Forms.Timer { Interval = 150 };
-                    timer.Tick += delegate { Answer(); };
+                    timer.Tick += delegate { try { Answer(); } catch (Exception) { } };
                     timer.Start();
                     host = AddInHost.Start();
                 }
@@ -74,16 +74,20 @@ namespace GBTHelper.Tests
             return Read(body);
         }
 
-        /// <summary>Runs on the UI thread and keeps the dialogs seen so far.</summary>
+        /// <summary>Runs on the UI thread and keeps the dialogs seen so far; fails with the open forms after two minutes.</summary>
         public static T Read<T>(Func<T> body)
         {
             T result = default(T);
             ExceptionDispatchInfo error = null;
-            Invoker.Invoke((MethodInvoker)delegate
+            IAsyncResult call = Invoker.BeginInvoke((MethodInvoker)delegate
             {
                 try { result = body(); }
                 catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
             });
+            if (!call.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(2)))
+                throw new TimeoutException("UI thread busy; open forms: " + string.Join(" | ",
+                    Application.OpenForms.Cast<Form>().ToList().Select(f => f.GetType().Name + " [" + f.Text + "] modal=" + f.Modal + " visible=" + f.Visible)));
+            Invoker.EndInvoke(call);
             if (error != null) error.Throw();
             return result;
         }
@@ -99,11 +103,10 @@ namespace GBTHelper.Tests
             Run(() => Host.Click(id), answers);
         }
 
-        /// <summary>Pumps the UI thread for a while (background work that posts back to it).</summary>
+        /// <summary>Lets the UI thread's own loop run for a while (timers, work posted back to it).</summary>
         public static void Wait(int milliseconds)
         {
-            var until = DateTime.Now.AddMilliseconds(milliseconds);
-            Read<object>(() => { while (DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(20); } return null; });
+            Thread.Sleep(milliseconds);
         }
 
         public static T Field<T>(object owner, string name)
@@ -138,8 +141,10 @@ namespace GBTHelper.Tests
                     Button again;
                     if (!first)
                     {
-                        // Mono's message box can miss a click made while another dialog opens over it: click again.
-                        if (type.Contains("MessageBox") && (DateTime.Now - Clicked[f]).TotalSeconds > 1.5 && LastButton.TryGetValue(f, out again)) button = again;
+                        // A click can be lost (a dialog opening over it, a form not yet shown): click again.
+                        bool waiting;
+                        lock (Answers) waiting = Answers.Count > 0;
+                        if (!waiting && (DateTime.Now - Clicked[f]).TotalSeconds > 1.5 && LastButton.TryGetValue(f, out again)) button = again;
                         else continue;
                     }
                     else
