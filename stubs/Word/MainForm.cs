@@ -39,7 +39,6 @@ namespace WordStandIn
             menu.Items.Add(tabLabel);
 
             _ribbon.Dock = DockStyle.Top;
-            _ribbon.AutoSize = true;
             _ribbon.WrapContents = true;
             _ribbon.Padding = new Padding(4);
             _ribbon.BackColor = Color.FromArgb(243, 245, 248);
@@ -72,14 +71,30 @@ namespace WordStandIn
 
         private void BuildRibbon()
         {
+            // Sizes are set from the buttons' preferred sizes (nested auto-sizing is unreliable on Mono).
             foreach (RibbonGroup g in _host.Groups)
             {
-                var box = new GroupBox { Text = g.Label, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(4) };
-                var flow = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, WrapContents = false };
-                foreach (RibbonControl c in g.Controls) flow.Controls.Add(MakeControl(c));
-                box.Controls.Add(flow);
+                var box = new GroupBox { Text = g.Label };
+                int x = 6, height = 0;
+                foreach (RibbonControl c in g.Controls)
+                {
+                    Control b = MakeControl(c);
+                    b.Size = b.PreferredSize;
+                    b.Location = new Point(x, 20);
+                    x += b.Width + 4;
+                    height = Math.Max(height, b.Height);
+                    box.Controls.Add(b);
+                }
+                box.Size = new Size(x + 2, height + 28);
                 _ribbon.Controls.Add(box);
             }
+            Resize += (s, e) => FitRibbon();
+            FitRibbon();
+        }
+
+        private void FitRibbon()
+        {
+            _ribbon.Height = _ribbon.GetPreferredSize(new Size(Math.Max(200, ClientSize.Width), 0)).Height;
         }
 
         private Control MakeControl(RibbonControl c)
