@@ -373,6 +373,7 @@ namespace Microsoft.Office.Interop.Word
         internal void InsertSectionBreak(Story story, int pos, int startType)
         {
             if (story != Main) throw Com.Fail("只能在正文中插入分节符。");
+            pos = Math.Min(pos, Main.Length - 1);   // never after the final paragraph mark
             int index = SectionIndexAt(Main, pos);
             Sect after = SectSettings(index);
             Sect before = after.CloneSettings(this);
