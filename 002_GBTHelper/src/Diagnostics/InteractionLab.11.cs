@@ -35,7 +35,7 @@ namespace GBTHelper.Diagnostics
                 try { int t = Core.WordBridge.AppendParagraph(doc, "索引", "GBalritro_索引标题"); report.AppendLine("[deletepage] 手工补索引标题段 = " + t); }
                 catch (Exception ex) { report.AppendLine("[deletepage] 补索引标题失败：" + ex.Message); }
 
-                ReportDocState(report, doc, "[deletepage] 删除前");
+                ReportDocState(doc, report, "[deletepage] 删除前");
                 foreach (string section in new string[] { "toc", "foreword", "intro", "annex", "bibliography", "index" })
                 {
                     // Reset on every pass so a thrown exception reports failure rather than the
@@ -55,8 +55,8 @@ namespace GBTHelper.Diagnostics
                     }
                     catch (Exception ex) { err = "抛出异常：" + ex.Message; }
                     report.AppendLine("[deletepage] 删除「" + section + "」→ " + (ok ? "成功" : "失败") + " —— " + (err ?? string.Empty).Replace("\r\n\r\n", " / "));
-                    ReportDocState(report, doc, "    删后");
-                    ReportSections(report, doc, "    分节");
+                    ReportDocState(doc, report, "    删后");
+                    ReportSections(doc, report, "    分节");
                     // One snapshot per section, named after it, so each deletion can be compared
                     // with the one before.
                     DumpOpenXml(doc, Path.Combine(outDir, "lab_delete_" + section + ".xml"), report);
