@@ -27,6 +27,24 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
+        public void GuideAndProbeHostShowTheirText()
+        {
+            Ui.Click("btnGuide");
+            Assert.Contains("推荐流程", Ui.Dialogs.Single());
+            Ui.Click("btnProbeHost");
+            Assert.Contains("宿主：" + WordBridge.HostName, Ui.Dialogs.Single());
+        }
+
+        [Fact]
+        public void IconsAutorunWritesTheSheetOfEveryIcon()
+        {
+            var run = Ui.Host.Ribbon.GetType().GetMethod("RunAutoAction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Ui.Run(() => run.Invoke(Ui.Host.Ribbon, new object[] { "icons" }));
+            string sheet = Path.Combine(AppPaths.Root, "export", "icons.png");
+            using (var image = System.Drawing.Image.FromFile(sheet)) Assert.True(image.Width > 200 && image.Height > 200);
+        }
+
+        [Fact]
         public void InstallStylesCreatesTheGbStylesAndASecondClickFindsThemThere()
         {
             Word.Document doc = Ui.Run(() => Ui.App.Documents.Add());
