@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GBTHelper.Core;
 
 namespace GBTHelper.Rules
@@ -19,16 +20,8 @@ namespace GBTHelper.Rules
                 numbers.Add(index + 1);
                 texts.Add(WordBridge.CleanParagraphText((string)WordBridge.GetParagraphText(doc, index + 1)));
             }
-            var sorted = new List<string>(texts);
-            // 稳定排序：代码相同的条目保持原来的先后。
-            var order = new List<int>();
-            for (int i = 0; i < sorted.Count; i++) order.Add(i);
-            order.Sort((a, b) =>
-            {
-                int c = string.Compare(Patterns.LatinLead.Match(texts[a]).Value, Patterns.LatinLead.Match(texts[b]).Value, StringComparison.OrdinalIgnoreCase);
-                return c != 0 ? c : a.CompareTo(b);
-            });
-            for (int i = 0; i < order.Count; i++) sorted[i] = texts[order[i]];
+            // OrderBy 是稳定排序：代码相同的条目保持原来的先后。
+            List<string> sorted = texts.OrderBy(t => Patterns.LatinLead.Match(t).Value, StringComparer.OrdinalIgnoreCase).ToList();
             string before = Snapshot(doc, numbers[0]);
             var outcome = FixOutcome.Ok("缩略语条目已按字母顺序重排");
             for (int i = 0; i < numbers.Count; i++)

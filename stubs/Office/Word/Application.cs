@@ -240,20 +240,9 @@ namespace Microsoft.Office.Interop.Word
         public void ScrollIntoView(object Obj, object Start = null) { }
     }
 
-    public partial class Windows : IEnumerable
+    public partial class Windows : ComCollection<Window>
     {
-        private readonly List<Window> _items;
-        internal Windows(List<Window> items) { _items = items; }
-        public int Count { get { return _items.Count; } }
-        [System.Runtime.CompilerServices.IndexerName("Default")]
-        public Window this[object index] { get { return Item(index); } }
-        public Window Item(object index)
-        {
-            int i = Com.I(index);
-            if (i < 1 || i > _items.Count) throw Com.NoMember();
-            return _items[i - 1];
-        }
-        public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
+        internal Windows(List<Window> items) : base(items) { }
     }
 
     public partial class Panes : IEnumerable

@@ -142,10 +142,11 @@ namespace Microsoft.Office.Interop.Word
     }
 
     /// <summary>A list of anchored things that overlap a span, as Word's range-scoped collections give them.</summary>
-    public abstract class AnchoredCollection<T> : IEnumerable where T : class
+    /// <summary>A collection as Word hands it out: 1-based, a snapshot of its items.</summary>
+    public abstract class ComCollection<T> : IEnumerable where T : class
     {
         internal readonly List<T> Items;
-        internal AnchoredCollection(List<T> items) { Items = items; }
+        internal ComCollection(List<T> items) { Items = items; }
         public int Count { get { return Items.Count; } }
         [System.Runtime.CompilerServices.IndexerName("Default")]
         public T this[object index] { get { return Item(index); } }
@@ -164,7 +165,7 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public partial class Fields : AnchoredCollection<Field>
+    public partial class Fields : ComCollection<Field>
     {
         private readonly Story _story;
         private readonly int _s, _e;
@@ -266,7 +267,7 @@ namespace Microsoft.Office.Interop.Word
         public override string ToString() { return _f.CodeText; }
     }
 
-    public partial class Bookmarks : AnchoredCollection<Bookmark>
+    public partial class Bookmarks : ComCollection<Bookmark>
     {
         private readonly Story _story;
         private readonly int _start;
@@ -330,7 +331,7 @@ namespace Microsoft.Office.Interop.Word
         public void Select() { Range.Select(); }
     }
 
-    public partial class ContentControls : AnchoredCollection<ContentControl>
+    public partial class ContentControls : ComCollection<ContentControl>
     {
         private readonly Story _story;
         internal ContentControls(Story story, int start, int end) : base(Within(story.Controls, start, end)) { _story = story; }
@@ -397,7 +398,7 @@ namespace Microsoft.Office.Interop.Word
         public IEnumerator GetEnumerator() { yield break; }
     }
 
-    public partial class Hyperlinks : AnchoredCollection<Hyperlink>
+    public partial class Hyperlinks : ComCollection<Hyperlink>
     {
         internal Hyperlinks(Story story, int start, int end) : base(Within(story.Links, start, end)) { }
     }

@@ -176,29 +176,14 @@ namespace Microsoft.Office.Interop.Word
         public void Delete() { foreach (Shape s in _items.ToList()) s.Delete(); }
     }
 
-    public partial class InlineShapes : IEnumerable
+    public partial class InlineShapes : ComCollection<InlineShape>
     {
         private readonly Story _story;
-        private readonly List<InlineShape> _items;
 
-        internal InlineShapes(Story story, int start, int end)
+        internal InlineShapes(Story story, int start, int end) : base(story.Chars.Skip(start).Take(Math.Max(end, start + 1) - start).Where(c => c.Inline != null).Select(c => c.Inline).ToList())
         {
             _story = story;
-            int e = Math.Max(end, start + 1);
-            _items = new List<InlineShape>();
-            for (int i = start; i < e && i < story.Length; i++) if (story.Chars[i].Inline != null) _items.Add(story.Chars[i].Inline);
         }
-
-        public int Count { get { return _items.Count; } }
-        [System.Runtime.CompilerServices.IndexerName("Default")]
-        public InlineShape this[object index] { get { return Item(index); } }
-        public InlineShape Item(object index)
-        {
-            int i = Com.I(index);
-            if (i < 1 || i > _items.Count) throw Com.NoMember();
-            return _items[i - 1];
-        }
-        public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
 
         public InlineShape AddPicture(string FileName, object LinkToFile = null, object SaveWithDocument = null, object Range = null)
         {
@@ -263,28 +248,9 @@ namespace Microsoft.Office.Interop.Word
         public string ClassType { get { return ProgID; } }
     }
 
-    public partial class OMaths : IEnumerable
+    public partial class OMaths : ComCollection<OMath>
     {
-        private readonly Story _story;
-        private readonly List<OMath> _items;
-
-        internal OMaths(Story story, int start, int end)
-        {
-            _story = story;
-            int e = Math.Max(end, start + 1);
-            _items = story.Doc.OMathList.Where(m => m.Story == story && (m.AnchorEnd > start && m.AnchorStart < e || m.AnchorStart == m.AnchorEnd && m.AnchorStart >= start && m.AnchorStart <= end)).OrderBy(m => m.AnchorStart).ToList();
-        }
-
-        public int Count { get { return _items.Count; } }
-        [System.Runtime.CompilerServices.IndexerName("Default")]
-        public OMath this[object index] { get { return Item(index); } }
-        public OMath Item(object index)
-        {
-            int i = Com.I(index);
-            if (i < 1 || i > _items.Count) throw Com.NoMember();
-            return _items[i - 1];
-        }
-        public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
+        internal OMaths(Story story, int start, int end) : base(Within(story.Doc.OMathList.Where(m => m.Story == story), start, end)) { }
 
         /// <summary>Turn the range's text into an equation.</summary>
         public Range Add(Range Range)

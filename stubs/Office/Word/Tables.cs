@@ -269,20 +269,9 @@ namespace Microsoft.Office.Interop.Word
         public void Select() { Cells.Items[0].Range.Select(); }
     }
 
-    public partial class Cells : IEnumerable
+    public partial class Cells : ComCollection<Cell>
     {
-        internal readonly List<Cell> Items;
-        internal Cells(List<Cell> items) { Items = items; }
-        public int Count { get { return Items.Count; } }
-        [System.Runtime.CompilerServices.IndexerName("Default")]
-        public Cell this[object index] { get { return Item(index); } }
-        public Cell Item(object index)
-        {
-            int i = Com.I(index);
-            if (i < 1 || i > Items.Count) throw Com.NoMember();
-            return Items[i - 1];
-        }
-        public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
+        internal Cells(List<Cell> items) : base(items) { }
         public object VerticalAlignment { get { return Items.Select(c => Com.I(c.VerticalAlignment)).Distinct().Count() == 1 ? Items[0].VerticalAlignment : Com.Undefined; } set { foreach (Cell c in Items) c.VerticalAlignment = value; } }
         public Borders Borders { get { return Items[0].Borders; } }
         public Shading Shading { get { return Items[0].Shading; } }
