@@ -88,6 +88,8 @@ namespace GBTHelper.Tests
                 throw new TimeoutException("UI thread busy; open forms: " + string.Join(" | ",
                     Application.OpenForms.Cast<Form>().ToList().Select(f => f.GetType().Name + " [" + f.Text + "] modal=" + f.Modal + " visible=" + f.Visible)));
             Invoker.EndInvoke(call);
+            // A dialog that the body ran under (one the add-in opened from a timer) belongs to this call: wait until it is answered.
+            for (int i = 0; i < 200 && (bool)Invoker.Invoke((Func<bool>)(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Modal))); i++) Thread.Sleep(50);
             if (error != null) error.Throw();
             return result;
         }
