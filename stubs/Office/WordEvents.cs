@@ -5,6 +5,8 @@ namespace Microsoft.Office.Interop.Word
     public delegate void ApplicationEvents4_DocumentBeforeSaveEventHandler(Document Doc, ref bool SaveAsUI, ref bool Cancel);
     public delegate void ApplicationEvents4_DocumentBeforePrintEventHandler(Document Doc, ref bool Cancel);
     public delegate void ApplicationEvents4_WindowSelectionChangeEventHandler(Selection Sel);
+    public delegate void ApplicationEvents4_DocumentOpenEventHandler(Document Doc);
+    public delegate void ApplicationEvents4_NewDocumentEventHandler(Document Doc);
     public delegate void DocumentEvents2_ContentControlOnExitEventHandler(ContentControl ContentControl, ref bool Cancel);
 
     public interface ApplicationEvents4_Event
@@ -12,6 +14,8 @@ namespace Microsoft.Office.Interop.Word
         event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
         event ApplicationEvents4_DocumentBeforePrintEventHandler DocumentBeforePrint;
         event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
+        event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
+        event ApplicationEvents4_NewDocumentEventHandler NewDocument;
     }
 
     public interface DocumentEvents2_Event

@@ -20,6 +20,10 @@ namespace Microsoft.Office.Interop.Word
         public event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
         public event ApplicationEvents4_DocumentBeforePrintEventHandler DocumentBeforePrint;
         public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
+        public event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
+        // As in Word's interop, NewDocument is reached through ApplicationEvents4_Event.
+        private ApplicationEvents4_NewDocumentEventHandler _newDocument;
+        event ApplicationEvents4_NewDocumentEventHandler ApplicationEvents4_Event.NewDocument { add { _newDocument += value; } remove { _newDocument -= value; } }
 
         /// <summary>Raised by the stand-in whenever a document is opened, created, activated or closed (for the host's view).</summary>
         public event EventHandler DocumentsChanged;
@@ -95,10 +99,12 @@ namespace Microsoft.Office.Interop.Word
             return d;
         }
 
-        internal void AddDocument(Document d)
+        internal void AddDocument(Document d, bool opened)
         {
             Docs.Add(d);
             ActivateDocument(d);
+            if (opened) { if (DocumentOpen != null) DocumentOpen(d); }
+            else if (_newDocument != null) _newDocument(d);
         }
 
         internal void ActivateDocument(Document d)
@@ -190,7 +196,7 @@ namespace Microsoft.Office.Interop.Word
             string template = Com.S(Template);
             Document d = string.IsNullOrEmpty(template) ? _app.NewDocument(null) : Docx.Load(_app, template);
             if (!string.IsNullOrEmpty(template)) { d.FilePath = null; d.DisplayName = "文档" + (_app.Docs.Count + 1); d.IsSaved = true; }
-            _app.AddDocument(d);
+            _app.AddDocument(d, false);
             return d;
         }
 
@@ -204,7 +210,7 @@ namespace Microsoft.Office.Interop.Word
             if (open != null) { _app.ActivateDocument(open); return open; }
             Document d = Docx.Load(_app, path);
             d.IsReadOnly = Com.B(ReadOnly);
-            _app.AddDocument(d);
+            _app.AddDocument(d, true);
             return d;
         }
 

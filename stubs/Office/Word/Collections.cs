@@ -215,7 +215,7 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public FieldCodeRange Code { get { return new FieldCodeRange(this); } set { CodeText = value == null ? string.Empty : value.Text; } }
-        public Range Result { get { return new Range(Story, AnchorStart, AnchorEnd); } set { } }
+        public Range Result { get { return new ResultRange(this); } set { } }
         public object Type { get { return FieldCode.TypeOf(CodeText); } }
         public object Locked { get { return IsLocked; } set { IsLocked = Com.B(value); } }
         public object ShowCodes { get; set; } = false;
@@ -254,6 +254,19 @@ namespace Microsoft.Office.Interop.Word
         public void Delete() { int s = AnchorStart, e = AnchorEnd; Story.Fields.Remove(this); Story.Delete(s, e); }
 
         public void Select() { Result.Select(); }
+    }
+
+    /// <summary>Field.Result: writing its text replaces the result and keeps the field, as in Word.</summary>
+    internal sealed class ResultRange : Range
+    {
+        private readonly Field _f;
+        internal ResultRange(Field f) : base(f.Story, f.AnchorStart, f.AnchorEnd) { _f = f; }
+
+        public override string Text
+        {
+            get { return base.Text; }
+            set { _f.SetResult(value ?? string.Empty); S = _f.AnchorStart; E = _f.AnchorEnd; }
+        }
     }
 
     /// <summary>Field.Code: the field's code text (kept outside the story, so offsets are the shown text).</summary>

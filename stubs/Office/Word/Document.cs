@@ -99,7 +99,7 @@ namespace Microsoft.Office.Interop.Word
         public FormFields FormFields { get { return new FormFields(); } }
         public TablesOfContents TablesOfContents { get { return new TablesOfContents(this); } }
         public PageSetup PageSetup { get { return Sections[1].PageSetup; } }
-        public Window ActiveWindow { get { return Win; } }
+        public Window ActiveWindow { get { if (Closed) throw Com.Fail("该文档已关闭。"); return Win; } }
         public Windows Windows { get { return new Windows(new List<Window> { Win }); } }
         public Selection Selection { get { return App.Selection; } }
 
@@ -196,6 +196,7 @@ namespace Microsoft.Office.Interop.Word
                 mine.RunProps = s.RunProps.Clone();
                 mine.ParaProps = s.ParaProps.Clone();
             }
+            var copies = new Dictionary<ListTemplate, ListTemplate>();
             foreach (ListTemplate lt in source.ListTemplateList.Items)
             {
                 ListTemplate copy = ListTemplateList.Add(lt.Outline, lt.TemplateName);
@@ -205,6 +206,13 @@ namespace Microsoft.Office.Interop.Word
                     to.Format = from.Format; to.Style = from.Style; to.Start = from.Start; to.Reset = from.Reset;
                     if (from.Linked != null) to.LinkedStyle = from.Linked;
                 }
+                copies[lt] = copy;
+            }
+            // Each style keeps its own list link (a level names only one style).
+            foreach (Style s in source.StyleList.Items)
+            {
+                Style mine = StyleList.Find(s.LocalName);
+                if (s.LinkedList != null && copies.ContainsKey(s.LinkedList)) { mine.LinkedList = copies[s.LinkedList]; mine.LinkedLevel = s.LinkedLevel; }
             }
             Touch();
         }
@@ -376,19 +384,12 @@ namespace Microsoft.Office.Interop.Word
             pos = Math.Min(pos, Main.Length - 1);   // never after the final paragraph mark
             int index = SectionIndexAt(Main, pos);
             Sect after = SectSettings(index);
-            Sect before = after.CloneSettings(this);
+            Sect before = CopySect(after);
             for (int i = 1; i <= 3; i++)
             {
-                before.HeaderLinked[i] = after.HeaderLinked[i];
-                before.FooterLinked[i] = after.FooterLinked[i];
-                before.Headers[i] = after.Headers[i] == null ? null : CopyStory(after.Headers[i], before);
-                before.Footers[i] = after.Footers[i] == null ? null : CopyStory(after.Footers[i], before);
                 after.HeaderLinked[i] = true;
                 after.FooterLinked[i] = true;
             }
-            before.PageStart = after.PageStart;
-            before.PageNumberStyle = after.PageNumberStyle;
-            before.StartType = after.StartType;
             after.StartType = startType;
             after.PageStart = -1;
             Ch host = Main.TerminatorAt(pos);
@@ -396,6 +397,22 @@ namespace Microsoft.Office.Interop.Word
             Main.Chars[pos].Section = before;
             Main.Chars[pos].Para = host.Para == null ? new Props() : host.Para.Clone();
             Main.Changed();
+        }
+
+        /// <summary>A section's settings with its own copies of the headers and footers (this document's).</summary>
+        internal Sect CopySect(Sect source)
+        {
+            Sect copy = source.CloneSettings(this);
+            for (int i = 1; i <= 3; i++)
+            {
+                copy.HeaderLinked[i] = source.HeaderLinked[i];
+                copy.FooterLinked[i] = source.FooterLinked[i];
+                copy.Headers[i] = source.Headers[i] == null ? null : CopyStory(source.Headers[i], copy);
+                copy.Footers[i] = source.Footers[i] == null ? null : CopyStory(source.Footers[i], copy);
+            }
+            copy.PageStart = source.PageStart;
+            copy.PageNumberStyle = source.PageNumberStyle;
+            return copy;
         }
 
         internal Story CopyStory(Story source, Sect owner)

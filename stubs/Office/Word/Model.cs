@@ -385,7 +385,7 @@ namespace Microsoft.Office.Interop.Word
             for (int i = start; i < end && i < Chars.Count; i++)
             {
                 Ch c = Chars[i];
-                list.Add(new Ch { C = c.C == '\a' ? '\r' : c.C, Run = c.Run.Clone(), Para = c.Para != null ? c.Para.Clone() : (c.C == '\a' ? new Props() : null) });
+                list.Add(new Ch { C = c.C == '\a' ? '\r' : c.C, Run = c.Run.Clone(), Para = c.Para != null ? c.Para.Clone() : (c.C == '\a' ? new Props() : null), Section = c.Section });
             }
             return list;
         }
@@ -394,7 +394,7 @@ namespace Microsoft.Office.Interop.Word
         {
             var list = new List<Ch>();
             foreach (Ch c in chars)
-                list.Add(new Ch { C = c.C, Run = c.Run.Clone(), Para = c.Para != null ? c.Para.Clone() : null });
+                list.Add(new Ch { C = c.C, Run = c.Run.Clone(), Para = c.Para != null ? c.Para.Clone() : null, Section = c.Section == null ? null : Doc.CopySect(c.Section) });
             return InsertRaw(pos, list, grower);
         }
     }

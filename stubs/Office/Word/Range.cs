@@ -278,6 +278,12 @@ namespace Microsoft.Office.Interop.Word
                 final.Run = before.Run.Clone();
                 S--;
             }
+            // As in Word, a table that the range holds with more around it goes with it.
+            foreach (TableData t in Story.Tables.Where(t => S <= t.AnchorStart && t.AnchorEnd <= E && E - S > t.AnchorEnd - t.AnchorStart).ToList())
+            {
+                Story.Tables.Remove(t);
+                Story.Delete(t.AnchorStart, t.AnchorEnd, true);
+            }
             int removed = Story.Delete(S, E);
             Moved();
             return removed;
