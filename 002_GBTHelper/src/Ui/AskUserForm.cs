@@ -13,6 +13,7 @@ namespace GBTHelper.Ui
     internal sealed class AskUserForm : Form
     {
         private readonly RadioButton[] _options;
+        private readonly Label _prompt;
 
         private AskUserForm(string title, string prompt, string[] items, Color[] colors, float fontSize, string okText, string cancelText)
         {
@@ -26,12 +27,10 @@ namespace GBTHelper.Ui
             Padding = new Padding(14);
             Width = 520;
 
-            var promptLabel = new Label
+            var promptLabel = _prompt = new Label
             {
                 Text = prompt ?? string.Empty,
                 Dock = DockStyle.Top,
-                AutoSize = true,
-                MaximumSize = new Size(480, 0),
                 Padding = new Padding(0, 0, 0, 10),
                 ForeColor = Color.FromArgb(40, 48, 62),
             };
@@ -71,8 +70,19 @@ namespace GBTHelper.Ui
             Controls.Add(bar);
             Controls.Add(list);
             Controls.Add(promptLabel);
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            // 按内容定高：提示全文、每个选项与按钮栏都完整露出；焦点落在选中的选项上，回车即确定。
+            using (Graphics g = _prompt.CreateGraphics())
+                _prompt.Height = (int)Math.Ceiling(g.MeasureString(_prompt.Text, _prompt.Font, _prompt.ClientSize.Width).Height) + _prompt.Padding.Vertical;
+            int height = Padding.Vertical;
+            foreach (Control c in Controls) height += c.Height;
+            ClientSize = new Size(ClientSize.Width, height);
+            foreach (RadioButton option in _options)
+                if (option.Checked) ActiveControl = option;
         }
 
         private string Selected
