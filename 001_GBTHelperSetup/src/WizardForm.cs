@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -63,7 +64,7 @@ namespace GBTHelper.Setup
             Controls.Add(title);
 
             // ---- 运行环境
-            var env = new GroupBox { Text = "运行环境", Bounds = new Rectangle(16, 44, 608, 150) };
+            var env = new GroupBox { Text = "运行环境", Bounds = new Rectangle(16, 44, 608, 154) };
             AddEnvRow(env, 0, "操作系统", _osValue, null);
             AddEnvRow(env, 1, ".NET Framework", _netValue, _btnNet);
             AddEnvRow(env, 2, "VSTO 运行时", _vstoValue, _btnVsto);
@@ -168,13 +169,13 @@ namespace GBTHelper.Setup
 
         private static void AddEnvRow(GroupBox box, int row, string name, Label value, Button action)
         {
-            int y = 22 + row * 24;
+            int y = 22 + row * 26;
             box.Controls.Add(new Label { Text = name, Bounds = new Rectangle(12, y + 3, 110, 20) });
             value.Bounds = new Rectangle(124, y + 3, action == null ? 470 : 340, 20);
             value.AutoEllipsis = true;
             box.Controls.Add(value);
             if (action == null) return;
-            action.Bounds = new Rectangle(470, y, 126, 24);
+            action.Bounds = new Rectangle(470, y, 126, 25);
             action.Visible = false;
             box.Controls.Add(action);
         }
@@ -201,8 +202,11 @@ namespace GBTHelper.Setup
 
         private void OnBrowse(object sender, EventArgs e)
         {
+            // 卸载会删掉整个安装目录，所以装进所选文件夹下的 GBTHelper 子目录（所选的已是 GBTHelper 时除外）。
             using (var dlg = new FolderBrowserDialog { Description = "选择安装位置", SelectedPath = _txtDir.Text })
-                if (dlg.ShowDialog(this) == DialogResult.OK) _txtDir.Text = dlg.SelectedPath;
+                if (dlg.ShowDialog(this) == DialogResult.OK)
+                    _txtDir.Text = string.Equals(Path.GetFileName(dlg.SelectedPath.TrimEnd('\\', '/')), "GBTHelper", StringComparison.OrdinalIgnoreCase)
+                        ? dlg.SelectedPath : Path.Combine(dlg.SelectedPath, "GBTHelper");
         }
 
         private void OnLogLine(string line)
