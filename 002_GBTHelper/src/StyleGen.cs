@@ -86,9 +86,9 @@ namespace GBTHelper
             add(new Def { Name = "其他实施日期", Heading = true, Size = 14, Align = 2 });
             add(new Def { Name = "其他发布部门", Heading = true, Size = 16, Align = 1 });
             // 图、表、公式
-            add(new Def { Name = "正文表标题", Heading = true, Align = 1, Before = 3, After = 3, KeepNext = true, List = "GBTableNo", Level = 1 });
+            add(new Def { Name = "正文表标题", Heading = true, Align = 1, Before = 3, After = 3, KeepNext = true, List = "GBTable", Level = 1 });
             add(new Def { Name = "附录表标题", Heading = true, Align = 1, Before = 3, After = 3, KeepNext = true, List = "GBAnnex", Level = 8 });
-            add(new Def { Name = "正文图标题", Heading = true, Align = 1, Before = 3, After = 3, List = "GBFigureNo", Level = 1 });
+            add(new Def { Name = "正文图标题", Heading = true, Align = 1, Before = 3, After = 3, List = "GBFigure", Level = 1 });
             add(new Def { Name = "附录图标题", Heading = true, Align = 1, Before = 3, After = 3, List = "GBAnnex", Level = 9 });
             add(new Def { Name = "表格续", Heading = true, Align = 1, KeepNext = true });
             add(new Def { Name = "表格", Size = 9, Align = 1 });
@@ -127,9 +127,9 @@ namespace GBTHelper
                     return new[] { level == 1 ? "0" : "0." + Join(level, 2), "0" };
                 case "GBAnnex":   // 8、9 级：附录内的表号、图号（A.1 起，每个附录重新起编）
                     return level == 1 ? new[] { "附录%1", "3" } : level == 8 ? new[] { "表%1.%8", "0" } : level == 9 ? new[] { "图%1.%9", "0" } : new[] { Join(level, 1), "0" };
-                case "GBTableNo":
+                case "GBTable":
                     return new[] { "表%1", "0" };
-                case "GBFigureNo":
+                case "GBFigure":
                     return new[] { "图%1", "0" };
                 case "GBBibliography":
                     return new[] { "[%1]", "0" };

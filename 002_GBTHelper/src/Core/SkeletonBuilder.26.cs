@@ -35,6 +35,7 @@ namespace GBTHelper.Core
         private static void BreakBeforeIfNeeded(dynamic doc, int index)
         {
             if (index <= 1) return;                                    // 已是正文首段，不重复分页
+            if (SafeText(doc, index).Length == 0 && WordBridge.EndsSection(doc, index)) return; // 只带分节符的空段：下一页由分节符开始
             // Scans at most 7 paragraphs above the heading (index-1 down to index-7) and never
             // below paragraph 1, so a long run of empty paragraphs still gets a page break.
             for (int i = index - 1; i >= 1 && i > index - 8; i--)

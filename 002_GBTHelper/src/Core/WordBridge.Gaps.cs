@@ -6,7 +6,7 @@ namespace GBTHelper.Core
 {
     internal static partial class WordBridge
     {
-        /// <summary>启动时挂一次应用程序事件：保存前、打印前、选区变化。</summary>
+        /// <summary>启动时挂一次应用程序事件：保存前、打印前、选区变化、打开与新建文档。</summary>
         internal static void HookApplicationEvents(object application)
         {
             if (_beforeSaveHooked || application == null) return;
@@ -17,6 +17,8 @@ namespace GBTHelper.Core
             _appEvents.DocumentBeforeSave += _beforeSaveHandler;
             _appEvents.DocumentBeforePrint += _beforePrintHandler;
             _appEvents.WindowSelectionChange += _selectionHandler;
+            _appEvents.DocumentOpen += HookDocumentEvents;
+            _appEvents.NewDocument += HookDocumentEvents;
             _beforeSaveHooked = true;
         }
 

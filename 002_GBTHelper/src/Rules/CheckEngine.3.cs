@@ -336,10 +336,9 @@ namespace GBTHelper.Rules
             {
                 if (numbers[i] != expected)
                 {
-                    // The index is taken as Number - 1, so Number is treated as a 1-based
-                    // paragraph position. That is why headings keep p.Number rather than the loop
-                    // index.
-                    Add(rule, headings[i], _doc.Paragraphs[headings[i] - 1].Text, "把本章编号改为 " + expected + "，并同步调整后续各章编号与正文交叉引用")
+                    // headings keep p.Number, the 1-based paragraph position; Add takes the
+                    // 0-based index, Number - 1.
+                    Add(rule, headings[i] - 1, _doc.Paragraphs[headings[i] - 1].Text, "把本章编号改为 " + expected + "，并同步调整后续各章编号与正文交叉引用")
                         .Message = rule.Message.Replace("{expected}", expected.ToString()).Replace("{found}", numbers[i].ToString());
                     // Resync to the number actually found so one wrong chapter yields one finding,
                     // not one per later chapter. For chapters 1, 2, 4, 5: chapter 4 is flagged
