@@ -46,6 +46,18 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
+        public void AChapterNumberOutOfSequenceIsFiledOnItsHeading()
+        {
+            List<Issue> issues = Ui.Run(() =>
+            {
+                Word.Document doc = Docs.New("章标题|范围", "章标题|术语和定义", "章标题|6　检验规则", "|正文。");
+                doc.Paragraphs[3].Range.ListFormat.RemoveNumbers();
+                return CheckEngine.Run(doc, RuleSet.LoadEmbedded()).Issues;
+            });
+            Assert.Equal(new[] { 3 }, Hits(issues, "chapter_number"));
+        }
+
+        [Fact]
         public void RequiredAndForbiddenSectionTitlesAreChecked()
         {
             List<Issue> issues = Check("章标题|摘要", "|本文件摘要。", "章标题|范围", "|本文件规定了要求。");

@@ -61,21 +61,38 @@ namespace GBTHelper.Tests
             Word.Document doc = Ui.Run(() =>
             {
                 Word.Document d = Ui.App.Documents.Add();
-                d.Content.Text = "范围";
+                d.Content.Text = "范围\r一般要求";
                 Docs.Select(d, 1);
                 return d;
             });
             Ui.Click("styChapter");
+            Ui.Run(() => Docs.Select(doc, 2));
+            Ui.Click("styClause1");
             Assert.Equal("GBalritro_章标题", Ui.Run(() => Docs.Style(doc.Paragraphs[1])));
             Assert.Equal("1 范围", Ui.Run(() => Docs.Shown(doc.Paragraphs[1])));
+            Assert.Equal("1.1 一般要求", Ui.Run(() => Docs.Shown(doc.Paragraphs[2])));
         }
 
         [Fact]
         public void BuildSkeletonMakesCoverContentsForewordBodyAndAnnexFromTheChosenTemplate()
         {
-            Word.Document doc = Docs.Skeleton("国家标准");
+            // The choice dialog shows every option and both buttons, opens on the checked option, and takes a later option.
+            bool whole = false, focused = false;
+            Func<Form, bool> pick = f =>
+            {
+                var controls = Ui.All(f).Where(c => c is RadioButton || c is Button).ToList();
+                whole = controls.Count == 8 && controls.All(c => f.ClientRectangle.Contains(f.RectangleToClient(c.RectangleToScreen(c.ClientRectangle))));
+                focused = f.ActiveControl is RadioButton first && first.Checked;
+                controls.OfType<RadioButton>().First(r => r.Text == "团体标准").Checked = true;
+                f.BeginInvoke((MethodInvoker)delegate { controls.OfType<Button>().First(b => b.Text == "开始").PerformClick(); });
+                return true;
+            };
+            Ui.Click("btnBuildSkeleton", pick);
+            Word.Document doc = Ui.Run(() => Ui.App.ActiveDocument);
+            Assert.True(whole && focused);
             var shown = Ui.Run(() => Docs.Paragraphs(doc).Select(Docs.Shown).ToList());
-            Assert.Contains("中华人民共和国国家标准", shown);
+            Assert.Contains("团体标准", shown);
+            Assert.Contains(shown, s => s.StartsWith("T/", StringComparison.Ordinal));
             Assert.Contains("目次", shown);
             Assert.Contains("前言", shown);
             Assert.Contains("1 范围", shown);
@@ -108,14 +125,46 @@ namespace GBTHelper.Tests
         {
             Word.Document doc = Docs.Skeleton();
             Func<bool> hasIntro = () => Ui.Run(() => Docs.Paragraphs(doc).Any(p => Docs.Text(p) == "引言"));
+            int pages = Ui.Run(() => doc.ComputeStatistics(2));
             Ui.Click("btnPage_intro");
             Assert.True(hasIntro());
+            // 引言 joins the front matter's section (Roman page numbers) on one page of its own.
+            Func<string, int> section = text => Ui.Run(() => Docs.Paragraphs(doc).First(p => Docs.Text(p) == text).Range.Sections[1].Index);
+            Assert.Equal(section("前言"), section("引言"));
+            Assert.Equal(pages + 1, Ui.Run(() => doc.ComputeStatistics(2)));
             Ui.Click("btnPage_intro");
             Assert.Contains("已经有引言页", Ui.Dialogs.Single());
             Ui.Click("btnDel_intro", "Yes");
             Assert.False(hasIntro());
             Ui.Click("btnDel_intro");
             Assert.Contains("没有找到", Ui.Dialogs.Single());
+        }
+
+        [Fact]
+        public void CoverAndContentsPagesOnABlankDocumentKeepTheCoverSectionAndARealTocField()
+        {
+            Word.Document doc = Ui.Run(() => Ui.App.Documents.Add());
+            Ui.Click("btnPage_cover", "国家标准", "开始");
+            Ui.Click("btnPage_toc");
+            string path = Ui.Run(() => Docs.Save(doc, "pages.docx"));
+            doc = Ui.Run(() => { doc.Close(0); return Ui.App.Documents.Open(path); });
+            Assert.Equal("×××发布", Ui.Run(() => Docs.Text(doc.Sections[1].Range.Paragraphs.Last)));
+            Assert.Equal(1, Ui.Run(() => doc.TablesOfContents.Count));
+        }
+
+        [Fact]
+        public void DeleteAnnexPageTakesItsTablesWithIt()
+        {
+            Word.Document doc = Docs.Skeleton();
+            Ui.Run(() =>
+            {
+                int annex = Docs.IndexOf(doc, p => Docs.Style(p) == "GBalritro_附录标识");
+                doc.Tables.Add(doc.Paragraphs[annex + 2].Range, 2, 2);
+            });
+            Assert.Equal(1, Ui.Run(() => doc.Tables.Count));
+            Ui.Click("btnDel_annex", "Yes");
+            Assert.Equal(0, Ui.Run(() => doc.Tables.Count));
+            Assert.Equal(-1, Ui.Run(() => Docs.IndexOf(doc, p => Docs.Style(p) == "GBalritro_附录标识")));
         }
 
         [Fact]
@@ -153,11 +202,14 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
-        public void LeavingTheCoverNameSyncsTheBodyNameLine()
+        public void LeavingTheCoverNameSyncsTheBodyNameLineOfAReopenedDocument()
         {
             Word.Document doc = Docs.Skeleton();
             Ui.Run(() =>
             {
+                string path = Docs.Save(doc, "draft.docx");
+                doc.Close(0);
+                doc = Ui.App.Documents.Open(path);
                 Word.ContentControl name = doc.ContentControls.Cast<Word.ContentControl>().First(c => c.Tag == "StdName");
                 doc.Range(name.Range.Start, name.Range.Start).Select();
                 name.Range.Text = "饲料添加剂　维生素A";

@@ -120,6 +120,32 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
+        public void TableFixKeepsTheNumberOfEveryCaption()
+        {
+            Word.Document doc = null;
+            var tables = new Word.Table[3];
+            Ui.Run(() =>
+            {
+                doc = Docs.New("章标题|要求", "|见表1。", "|见表2。", "|见表3。");
+                for (int i = 2; i >= 0; i--) tables[i] = AddTable(doc, 2 + i, 2, 2);
+            });
+            foreach (Word.Table t in tables)
+            {
+                Ui.Run(() => t.Cell(1, 1).Range.Select());
+                Ui.Click("btnTableNumber");
+            }
+            Ui.Run(() =>
+            {
+                var captions = Docs.Paragraphs(doc).Where(p => Docs.Style(p) == "GBalritro_正文表标题").ToList();
+                for (int i = 0; i < 3; i++) captions[i].Range.InsertBefore(new[] { "主要参数", "试验条件", "试验结果" }[i]);
+                tables[0].Cell(2, 1).Range.Select();
+            });
+            Ui.Click("btnTableFix");
+            Assert.Equal(new[] { "表1", "表2", "表3" }, Ui.Run(() => Docs.Paragraphs(doc).Where(p => Docs.Style(p) == "GBalritro_正文表标题")
+                .Select(p => p.Range.ListFormat.ListString.Trim()).ToArray()));
+        }
+
+        [Fact]
         public void TableCaptionsAreNumberedByChapterOrAnnexAndSplitTablesContinue()
         {
             Word.Document doc = null;

@@ -122,17 +122,19 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
-        public void WizardShowsTheEnvironmentAndInstallsFromItsButton()
+        public void WizardShowsTheEnvironmentAndInstallsFromItsButtonIntoItsOwnFolderUnderThePickedOne()
         {
-            string dir = Path.Combine(Env.Temp("wizard"), "GBTHelper");
+            string picked = Env.Temp("wizard"), note = Path.Combine(picked, "我的笔记.txt"), dir = Path.Combine(picked, "GBTHelper");
+            File.WriteAllText(note, "笔记");
             WizardForm wizard = Ui.Run(() => { var w = new WizardForm(false); w.Show(); return w; });
             try
             {
                 Assert.StartsWith("Windows ", Ui.Run(() => Ui.Field<Label>(wizard, "_osValue").Text));
                 Assert.True(Ui.Run(() => Ui.Field<Button>(wizard, "_btnVsto").Visible));
+                Ui.Run(() => { Ui.Field<TextBox>(wizard, "_txtDir").Text = picked; Ui.Field<Button>(wizard, "_btnBrowse").PerformClick(); });
+                Assert.Equal(dir, Ui.Read(() => Ui.Field<TextBox>(wizard, "_txtDir").Text));
                 Ui.Run(() =>
                 {
-                    Ui.Field<TextBox>(wizard, "_txtDir").Text = dir;
                     Ui.Field<CheckBox>(wizard, "_chkRuntime").Checked = false;
                     Ui.Field<CheckBox>(wizard, "_chkStartWord").Checked = false;
                     Ui.Field<Button>(wizard, "_btnInstall").PerformClick();
@@ -147,6 +149,8 @@ namespace GBTHelper.Tests
                 Ui.Run(wizard.Close);
                 Engine.Uninstall(dir, false, null, () => false);
             }
+            Assert.False(Directory.Exists(dir));
+            Assert.True(File.Exists(note));
         }
     }
 }
