@@ -27,7 +27,7 @@ namespace GBTHelper.Ui
             Padding = new Padding(14);
             Width = 520;
 
-            var promptLabel = _prompt = new Label
+            _prompt = new Label
             {
                 Text = prompt ?? string.Empty,
                 Dock = DockStyle.Top,
@@ -69,7 +69,7 @@ namespace GBTHelper.Ui
 
             Controls.Add(bar);
             Controls.Add(list);
-            Controls.Add(promptLabel);
+            Controls.Add(_prompt);
         }
 
         protected override void OnLoad(EventArgs e)
