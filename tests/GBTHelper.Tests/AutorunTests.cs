@@ -27,7 +27,12 @@ namespace GBTHelper.Tests
                 {
                     for (int i = 0; i < 600 && !(File.Exists(report) && File.ReadAllText(report).Contains("自检结论")); i++) Thread.Sleep(200);
                 }
-                finally { if (!word1.HasExited) word1.Kill(); }
+                finally
+                {
+                    // Reap the child before it is disposed, so no finalizer is left waiting on it.
+                    if (!word1.HasExited) word1.Kill();
+                    word1.WaitForExit();
+                }
             }
             string text = File.ReadAllText(report);
             Assert.Contains("自检结论：全部通过", text);
