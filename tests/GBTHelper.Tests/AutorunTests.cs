@@ -31,7 +31,7 @@ namespace GBTHelper.Tests
                 {
                     // Reap the child before it is disposed, so no finalizer is left waiting on it.
                     if (!word1.HasExited) word1.Kill();
-                    word1.WaitForExit();
+                    Assert.True(word1.WaitForExit(30000), "Word.exe still running 30 s after it was killed");
                 }
             }
             string text = File.ReadAllText(report);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -141,15 +142,29 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
-        public void CoverAndContentsPagesOnABlankDocumentKeepTheCoverSectionAndARealTocField()
+        public void ContentsPageGoesBeforeADraftThatHasNoPagesYet()
+        {
+            Word.Document doc = Ui.Run(() => Docs.New("|甲", "|乙", "|丙"));
+            Ui.Click("btnPage_toc");
+            Assert.Equal(new[] { "目次", "甲", "乙", "丙" }, Ui.Run(() => Docs.Paragraphs(doc).Select(Docs.Text).Where(t => t.Length == 1 || t == "目次").ToArray()));
+        }
+
+        [Fact]
+        public void PagesBuiltOneByOneOnABlankDocumentEachFollowTheWholePreviousPage()
         {
             Word.Document doc = Ui.Run(() => Ui.App.Documents.Add());
             Ui.Click("btnPage_cover", "国家标准", "开始");
-            Ui.Click("btnPage_toc");
+            foreach (string page in new[] { "btnPage_toc", "btnPage_foreword", "btnPage_intro", "btnPage_body" }) Ui.Click(page);
             string path = Ui.Run(() => Docs.Save(doc, "pages.docx"));
             doc = Ui.Run(() => { doc.Close(0); return Ui.App.Documents.Open(path); });
             Assert.Equal("×××发布", Ui.Run(() => Docs.Text(doc.Sections[1].Range.Paragraphs.Last)));
             Assert.Equal(1, Ui.Run(() => doc.TablesOfContents.Count));
+            List<string> texts = Ui.Run(() => Docs.Paragraphs(doc).Select(Docs.Text).ToList());
+            Func<string, string> next = title => texts[texts.IndexOf(title) + 1];
+            Assert.Equal(Ui.Run(() => Docs.Text(doc.TablesOfContents[1].Range.Paragraphs[1])), next("目次"));
+            Assert.StartsWith("本文件按照 GB/T 1.1", next("前言"));
+            Assert.Equal("", next("引言"));
+            Assert.Equal("范围", texts[texts.LastIndexOf("标准名称") + 1]);
         }
 
         [Fact]

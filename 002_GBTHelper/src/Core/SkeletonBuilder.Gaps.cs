@@ -39,7 +39,7 @@ namespace GBTHelper.Core
         /// <summary>
         /// 层号为 rank 的页面（目次 1 / 前言 2 / 引言 3 / 正文 4）应插在哪一段之前：
         /// 第一个层号更靠后的段落（是正文时，跨过它前面只带分节符的空段，留在前置部分的节里）；
-        /// 都没有时插在最后一个层号不靠后的段落之后，再没有就插在第 1 段之前。
+        /// 都没有时插在最后一个层号不靠后的段落所在那页之后（到分节符或段前分页为止，否则最后一段之前），再没有就插在第 1 段之前。
         /// </summary>
         private static int AnchorForRank(dynamic doc, int rank)
         {
@@ -53,7 +53,12 @@ namespace GBTHelper.Core
                 if (r == 4 && i > 1 && SafeText(doc, i - 1).Length == 0 && WordBridge.EndsSection(doc, i - 1)) return i - 1;
                 return i;
             }
-            return Math.Min(after + 1, count);
+            if (after == 0) return 1;
+            for (int i = after + 1; i < count; i++)
+            {
+                if (WordBridge.EndsSection(doc, i - 1) || WordBridge.StartsNewPage(doc, i)) return i;
+            }
+            return count;
         }
     }
 }

@@ -84,14 +84,30 @@ namespace GBTHelper.Tests
                 try { result = body(); }
                 catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
             });
-            if (!call.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(2)))
-                throw new TimeoutException("UI thread busy; open forms: " + string.Join(" | ",
-                    Application.OpenForms.Cast<Form>().ToList().Select(f => f.GetType().Name + " [" + f.Text + "] modal=" + f.Modal + " visible=" + f.Visible)));
+            Await(call, TimeSpan.FromMinutes(2), "UI thread busy");
             Invoker.EndInvoke(call);
             // A dialog that the body ran under (one the add-in opened from a timer) belongs to this call: wait until it is answered.
-            for (int i = 0; i < 200 && (bool)Invoker.Invoke((Func<bool>)(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Modal))); i++) Thread.Sleep(50);
+            for (int i = 0; ; i++)
+            {
+                IAsyncResult open = Invoker.BeginInvoke((Func<bool>)(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Modal)));
+                Await(open, TimeSpan.FromSeconds(30), "UI thread busy");
+                if (!(bool)Invoker.EndInvoke(open)) break;
+                if (i == 200) throw new TimeoutException("dialog left unanswered; open forms: " + OpenForms());
+                Thread.Sleep(50);
+            }
             if (error != null) error.Throw();
             return result;
+        }
+
+        /// <summary>Fails with the open forms named when the call has not finished within the limit.</summary>
+        private static void Await(IAsyncResult call, TimeSpan limit, string what)
+        {
+            if (!call.AsyncWaitHandle.WaitOne(limit)) throw new TimeoutException(what + "; open forms: " + OpenForms());
+        }
+
+        private static string OpenForms()
+        {
+            return string.Join(" | ", Application.OpenForms.Cast<Form>().ToList().Select(f => f.GetType().Name + " [" + f.Text + "] modal=" + f.Modal + " visible=" + f.Visible));
         }
 
         public static void Run(Action body, params object[] answers)
