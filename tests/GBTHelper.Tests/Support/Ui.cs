@@ -55,7 +55,7 @@ namespace GBTHelper.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
-            ready.WaitOne();
+            if (!ready.WaitOne(TimeSpan.FromMinutes(2))) throw new TimeoutException("add-in host did not start; open forms: " + OpenForms());
             if (failure != null) throw failure;
             Invoker = invoker;
             Host = host;
