@@ -35,7 +35,7 @@ namespace GBTHelper.Core
         private static void BreakBeforeIfNeeded(dynamic doc, int index)
         {
             if (index <= 1) return;                                    // 已是正文首段，不重复分页
-            if (SafeText(doc, index).Length == 0 && WordBridge.EndsSection(doc, index)) return; // 只带分节符的空段：下一页由分节符开始
+            if (IsBareSectionBreak(doc, index)) return;               // 只带分节符的空段：下一页由分节符开始
             // Scans at most 7 paragraphs above the heading (index-1 down to index-7) and never
             // below paragraph 1, so a long run of empty paragraphs still gets a page break.
             for (int i = index - 1; i >= 1 && i > index - 8; i--)
@@ -49,6 +49,12 @@ namespace GBTHelper.Core
                 if (WordBridge.StartsNewPage(doc, i)) return;         // 空段本身已分页，不重复加
             }
             WordBridge.SetPageBreakBefore(doc, index, true);           // "段前分页"
+        }
+
+        /// <summary>只带分节符的空段（前置部分与正文之间的那一段）。</summary>
+        private static bool IsBareSectionBreak(dynamic doc, int index)
+        {
+            return SafeText(doc, index).Length == 0 && WordBridge.EndsSection(doc, index);
         }
 
         /// <summary>定位某段所属的「文档级层号」（封面 0 / 目录 1 / 前言 2 / 引言 3 / 章 4），按段落样式判定；

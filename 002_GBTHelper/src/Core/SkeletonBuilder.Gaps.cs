@@ -50,7 +50,7 @@ namespace GBTHelper.Core
             {
                 int r = RankOf(doc, i);
                 if (r <= rank) { if (r >= 0) after = i; continue; }
-                if (r == 4 && i > 1 && SafeText(doc, i - 1).Length == 0 && WordBridge.EndsSection(doc, i - 1)) return i - 1;
+                if (r == 4 && i > 1 && IsBareSectionBreak(doc, i - 1)) return i - 1;
                 return i;
             }
             if (after == 0) return 1;
