@@ -29,7 +29,7 @@ namespace GBTHelper.Tests
                 }
                 finally
                 {
-                    // Reap the child before it is disposed, so no finalizer is left waiting on it.
+                    // Reap the child before it is disposed; a child that will not end fails this test, not the whole run.
                     if (!word1.HasExited) word1.Kill();
                     Assert.True(word1.WaitForExit(30000), "Word.exe still running 30 s after it was killed");
                 }
