@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace GBTHelper.Setup
@@ -327,10 +328,17 @@ namespace GBTHelper.Setup
                     return false;
                 }
 
+                // The file contents must still match the signature.
+                if (!SignatureIntact(path))
+                {
+                    why = "数字签名与文件内容不符";
+                    return false;
+                }
+
                 var subject = cert.Subject ?? "";
-                // A case-insensitive substring match on the subject, so any trusted signer whose
-                // subject contains Microsoft passes.
-                if (subject.IndexOf("Microsoft", StringComparison.OrdinalIgnoreCase) < 0)
+                var signer = cert.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) ?? "";
+                // The signer's common name must be exactly Microsoft Corporation.
+                if (!string.Equals(signer, "Microsoft Corporation", StringComparison.Ordinal))
                 {
                     why = "数字签名者是「" + subject + "」，不是微软";
                     return false;
@@ -357,6 +365,64 @@ namespace GBTHelper.Setup
         {
             try { if (File.Exists(path)) File.Delete(path); }
             catch { }
+        }
+
+        private static readonly Guid ActionGenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public IntPtr pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [In] ref Guid action, [In] ref WinTrustData data);
+
+        private static bool SignatureIntact(string path)
+        {
+            var pPath = Marshal.StringToHGlobalUni(path);
+            var pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            try
+            {
+                var fileInfo = new WinTrustFileInfo { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = pPath };
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                // UI none, no revocation check, file choice, state action ignore.
+                var data = new WinTrustData
+                {
+                    cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData)),
+                    dwUIChoice = 2,
+                    fdwRevocationChecks = 0,
+                    dwUnionChoice = 1,
+                    pFile = pFile,
+                };
+                var action = ActionGenericVerifyV2;
+                return WinVerifyTrust(IntPtr.Zero, ref action, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pFile);
+                Marshal.FreeHGlobal(pPath);
+            }
         }
 
         /// <summary>
