@@ -861,24 +861,24 @@ namespace GBTHelper.Setup
             {
                 string selfExe = Assembly.GetExecutingAssembly().Location;
 
-                // 删掉安装目录里旧版本留下的 Setup.exe，但不删正在运行的自己。
+                // 把正在运行的安装程序复制到安装目录（覆盖旧版本留下的 Setup.exe），但自己就在那里时不复制。
                 string installedExe = Path.Combine(o.InstallDir, "Setup.exe");
                 try
                 {
-                    if (File.Exists(installedExe) &&
+                    if (!string.IsNullOrEmpty(selfExe) && File.Exists(selfExe) &&
                         !string.Equals(installedExe, selfExe, StringComparison.OrdinalIgnoreCase))
                     {
-                        File.Delete(installedExe);
-                        Log.Info("已清理旧版本遗留在安装目录里的安装程序");
+                        File.Copy(selfExe, installedExe, true);
+                        Log.Info("已把安装程序复制到安装目录，供卸载使用");
                     }
                 }
                 catch (Exception ex)
                 {
-                    Log.Warn("清理旧的安装程序失败（不影响使用）：" + ex.Message);
+                    Log.Warn("复制安装程序到安装目录失败：" + ex.Message);
                 }
 
-                // 卸载入口指向正在运行的安装程序；取不到时退回安装目录里的 Setup.exe。
-                string uninstallExe = !string.IsNullOrEmpty(selfExe) && File.Exists(selfExe) ? selfExe : installedExe;
+                // 卸载入口指向安装目录里的 Setup.exe；不存在时退回正在运行的安装程序。
+                string uninstallExe = File.Exists(installedExe) ? installedExe : selfExe;
 
                 long size = 0;
                 foreach (string name in Ctx.PayloadFiles)

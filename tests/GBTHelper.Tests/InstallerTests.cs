@@ -59,6 +59,7 @@ namespace GBTHelper.Tests
             Assert.Equal(manifest, Value(TrustKey, "Url"));
             Assert.StartsWith("<RSAKeyValue><Modulus>", (string)Value(TrustKey, "PublicKey"));
             Assert.Equal(dir, Value(UninstallKey, "InstallLocation"));
+            Assert.Equal("\"" + Path.Combine(dir, "Setup.exe") + "\" /uninstall", Value(UninstallKey, "UninstallString"));
             Assert.Equal(StepState.Skipped, steps.Last(s => s.Index == 6).State);
             Assert.Equal(Engine.InstallSteps.Length, steps.Select(s => s.Index).Distinct().Count());
             Assert.Equal(dir, Engine.FindInstalledDir(null));
