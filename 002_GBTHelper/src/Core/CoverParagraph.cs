@@ -26,16 +26,16 @@ namespace GBTHelper.Core
                 float after = Convert.ToSingle(para.SpaceAfter, System.Globalization.CultureInfo.InvariantCulture);
                 int alignment = Convert.ToInt32(para.Alignment, System.Globalization.CultureInfo.InvariantCulture);
 
-                // 规则 3/4 配行距点数一起读，其余规则的点数不用。
-                if (rule == 4 || rule == 3)
+                // 规则 3/4/5 配行距点数一起读，其余规则的点数不用。
+                if (rule == 4 || rule == 3 || rule == 5)
                 {
                     // A zero, negative or over-500 reading leaves the spec's default instead of
                     // carrying an unusable value forward.
                     if (lineSpacing > 0f && lineSpacing <= MaxPt) spec.LineSpacingPt = lineSpacing;
                 }
                 // An out-of-range rule falls back to 4, keeping whatever LineSpacingPt the spec
-                // already held, since the point value is only taken for rules 3 and 4.
-                spec.LineSpacingRule = (rule >= 0 && rule <= 4) ? rule : 4;
+                // already held, since the point value is only taken for rules 3 to 5.
+                spec.LineSpacingRule = (rule >= 0 && rule <= 5) ? rule : 4;
 
                 if (before >= 0f && before <= MaxPt) spec.SpaceBeforePt = before;
                 if (after >= 0f && after <= MaxPt) spec.SpaceAfterPt = after;
