@@ -21,7 +21,7 @@ namespace GBTHelper.Core
             {
                 try
                 {
-                    dynamic setup = doc.Paragraphs[at].PageSetup;
+                    dynamic setup = doc.Paragraphs[at].Range.PageSetup;
                     // Orientation goes first because changing it in Word swaps width and height;
                     // setting it last would undo the sizes written below.
                     setup.Orientation = (int)page[8];

@@ -88,7 +88,6 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public object Style { get { return Range.Style; } set { Range.Style = value; } }
-        public PageSetup PageSetup { get { return Range.PageSetup; } }
         public ParagraphFormat Format { get { return Range.ParagraphFormat; } set { } }
         public object Alignment { get { return Format.Alignment; } set { Format.Alignment = value; } }
         public object LeftIndent { get { return Format.LeftIndent; } set { Format.LeftIndent = value; } }
