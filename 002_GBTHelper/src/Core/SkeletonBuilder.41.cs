@@ -16,7 +16,7 @@ namespace GBTHelper.Core
                 int prevCount = (int)doc.Paragraphs.Count;
 
                 // 第 startIndex 段落的起始位置
-                int start = ParagraphStart(doc, startIndex);
+                int start = Convert.ToInt32(doc.Paragraphs[startIndex].Range.Start);
                 // 第 endIndex 段落的结束位置（含段落标记）
                 int end = Convert.ToInt32(doc.Paragraphs[endIndex].Range.End);
 
