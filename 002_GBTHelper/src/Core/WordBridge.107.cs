@@ -36,6 +36,8 @@ namespace GBTHelper.Core {
                 dynamic app = src.Application;
                 bool hadPath = !string.IsNullOrEmpty((string)src.Path);
                 string originalFullName = hadPath ? (string)src.FullName : string.Empty;
+                // Edits not yet written to the user's file survive only in the temporary copy.
+                bool hadUnsavedEdits = hadPath && !(bool)src.Saved;
                 string tempPath = Path.Combine(
                     Path.GetTempPath(),
                     "GBTHelper_coverfix_" + Guid.NewGuid().ToString("N") + ".docx");
@@ -66,7 +68,7 @@ namespace GBTHelper.Core {
                     // reopened instead of the copy.
                     if (!StripCoverReferences(tempPath)) {
                         reloadedDoc = OpenForRollback(app, originalFullName,
-                                                      tempPath, hadPath);
+                                                      tempPath, hadPath && !hadUnsavedEdits);
                         error = "未能在临时副本上摘除封面页眉页脚引用，已恢复原文档，请重试。";
                         Diag.Log("WordBridge：" + error);
                         return false;
@@ -92,7 +94,7 @@ namespace GBTHelper.Core {
                         + ex.Message);
                     try {
                         reloadedDoc = OpenForRollback(app, originalFullName,
-                                                      tempPath, hadPath);
+                                                      tempPath, hadPath && !hadUnsavedEdits);
                         error = "清理封面页眉页脚失败（" + ex.Message + "），已重新打开文档，请重试。";
                     } catch (Exception reopenEx) {
                         // The temporary path is included in the message because the copy may be
