@@ -68,7 +68,7 @@ namespace GBTHelper.Core
                 // stop, but only once the formula fits.
                 bool IsLegacyChapterSubHeaderWithLeftTab = System.Text.RegularExpressions.Regex.IsMatch(
                     (Convert.ToString(para.Range.Text) ?? string.Empty).TrimEnd('\r', '\a'),
-                    @"\t\t[\(（][A-Z.]?\d{1,4}[\)）]\s*$");
+                    @"\t\t[\(（][A-Z]?\.?\d{1,4}[\)）]\s*$");
 
                 bool appliedMidTab = IsLegacyChapterSubHeaderWithLeftTab
                     || fitsOnLine && formulaRightEdge <= (midTabPts - 1.0);

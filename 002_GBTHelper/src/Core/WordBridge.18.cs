@@ -40,7 +40,7 @@ namespace GBTHelper.Core
                     // Strips a trailing equation number such as "(1)" or "（A.1）", plus any tabs or
                     // spaces around it, so the number's width is not counted as part of the
                     // formula.
-                    Match numberMatch = Regex.Match(text, "[\\t ]*[\\(（][A-Z.]?\\d{1,4}[\\)）][\\t ]*$");
+                    Match numberMatch = Regex.Match(text, "[\\t ]*[\\(（][A-Z]?\\.?\\d{1,4}[\\)）][\\t ]*$");
                     string body = numberMatch.Success ? text.Substring(0, numberMatch.Index) : text;
                     // A single leading tab is skipped so the measurement starts at the formula
                     // itself; only one tab is skipped, even when several lead the line.
