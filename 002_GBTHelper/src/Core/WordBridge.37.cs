@@ -28,13 +28,15 @@ namespace GBTHelper.Core
                 // Counted before the delete so the log shows how the restore changed the paragraph
                 // total, e.g. 12→12.
                 int countBefore = Convert.ToInt32(doc.Paragraphs.Count);
-                // Deleting the whole range, paragraph mark included, before inserting keeps the
-                // snapshot from stacking beside the old content.
-                doc.Range(start, end).Delete();
-                // Inserted at the collapsed start of the range the old text occupied, so the
-                // snapshot lands where the deleted paragraph was; if InsertXML throws, the content
-                // is already deleted and the catch only logs.
+                int lengthBefore = Convert.ToInt32(doc.Content.End);
+                // Inserted at the collapsed start of the range the old text occupies, so the
+                // snapshot lands where the old paragraph was; if InsertXML throws, the old content
+                // is still in place and the catch only logs.
                 doc.Range(start, start).InsertXML(package, 0);
+                int shift = Convert.ToInt32(doc.Content.End) - lengthBefore;
+                // Deleting the whole old range, paragraph mark included, after inserting keeps the
+                // snapshot from stacking beside the old content.
+                doc.Range(start + shift, end + shift).Delete();
                 int paraCount = Convert.ToInt32(doc.Paragraphs.Count);
                 Diag.Log("WordBridge：公式段已按 XML 快照回滚（段数 " + countBefore + "→" + paraCount + "）");
                 return true;
