@@ -171,6 +171,26 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
+        public void ASplitAnnexTableCountsEveryTableOfItsAnnex()
+        {
+            Word.Document doc = null;
+            Word.Table first = null, second = null;
+            Ui.Run(() =>
+            {
+                doc = Docs.New("附录标识|（规范性）数据", "|", "附录章标题|试验", "|");
+                second = AddTable(doc, 4, 4, 2);
+                first = AddTable(doc, 2, 3, 2);
+                first.Cell(1, 1).Range.Select();
+            });
+            Ui.Click("btnTableNumber");
+            Ui.Run(() => second.Cell(1, 1).Range.Select());
+            Ui.Click("btnTableNumber");
+            Ui.Run(() => second.Cell(3, 1).Range.Select());
+            Ui.Click("btnTableSplit");
+            Assert.Contains(Ui.Run(() => Docs.Paragraphs(doc).Select(Docs.Text).ToList()), t => t == "表 A.2（续）");
+        }
+
+        [Fact]
         public void TableNotesAreLetteredWithoutRepeats()
         {
             Word.Table table = null;

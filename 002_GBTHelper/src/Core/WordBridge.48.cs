@@ -51,9 +51,10 @@ namespace GBTHelper.Core
                         && styleName.IndexOf("表", StringComparison.Ordinal) < 0
                         && styleName.IndexOf("图", StringComparison.Ordinal) < 0)
                     {
-                        // Other appendix styles, excluding table and figure captions, move the
-                        // counting start forward without changing the letter.
-                        appendixBodyStart = pi;
+                        // Other appendix styles, excluding table and figure captions, set the
+                        // counting start only while no appendix letter has been found.
+                        if (appendixCode == null)
+                            appendixBodyStart = pi;
                     }
                     // Continuation captions are skipped so a table split across pages is counted
                     // once. With three numbered captions before the table, the result is "表 3（续）".
