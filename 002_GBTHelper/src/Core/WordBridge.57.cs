@@ -13,6 +13,7 @@ namespace GBTHelper.Core
             message = null;
             dynamic app = Application;
             if (app == null) { message = "无法访问 " + HostName + "。"; return false; }
+            if ((int)app.Documents.Count == 0) { message = "请先打开一个文档。"; return false; }
 
             // Both scopes wrap the whole edit, so the numbering is undone as one step and early
             // returns still close them.
