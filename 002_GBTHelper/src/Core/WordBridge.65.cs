@@ -20,9 +20,20 @@ namespace GBTHelper.Core
                 return false;
             }
 
-            // ActiveDocument is read here, outside the try, so a failure at this point is not
-            // turned into a message by the catch below.
-            using (EditGate(app.ActiveDocument))
+            // ActiveDocument is read first, so a failure at this point is turned into a message.
+            dynamic activeDoc;
+            try
+            {
+                activeDoc = app.ActiveDocument;
+            }
+            catch (Exception ex)
+            {
+                message = "安装日期选择器失败：" + ex.Message;
+                Diag.Log("WordBridge：" + message);
+                return false;
+            }
+
+            using (EditGate(activeDoc))
             {
                 try
                 {
