@@ -44,7 +44,7 @@ namespace GBTHelper.Core
                 var sb = new System.Text.StringBuilder();
                 // Only text inside w:t elements counts; XML entities are not decoded, so an
                 // escaped character still counts as text.
-                foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(xml, @"<w:t[^>]*>(.*?)</w:t>"))
+                foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(xml, @"<w:t(?:\s[^>]*)?>(.*?)</w:t>"))
                     sb.Append(m.Groups[1].Value);
                 // 散落填充：括号、制表符、空格、全角空格 \u3000、省略号、间隔号、回车换行
                 return System.Text.RegularExpressions.Regex.Replace(sb.ToString(), @"[\(（\)）\t \u3000…·\r\n]", string.Empty).Length > 0;
