@@ -51,7 +51,7 @@ namespace GBTHelper.Core
                         string code = FieldCodeText(f);
                         // Either the numeric field type or a leading EQ in the field code, in any
                         // case, counts as an equation field.
-                        if (t == 10 || code.TrimStart().StartsWith("EQ", StringComparison.OrdinalIgnoreCase))
+                        if (t == 49 || code.TrimStart().StartsWith("EQ", StringComparison.OrdinalIgnoreCase))
                             return FormulaKind.EqField;
                     }
                 }
