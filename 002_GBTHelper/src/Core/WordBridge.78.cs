@@ -40,10 +40,11 @@ namespace GBTHelper.Core
                     // 光标在表格里时，刀口挪到整张表之后，避免把表格拆开。
                     try
                     {
-                        // If the page end falls inside a table, the cut moves to the end of the
-                        // first table, so a section break never splits a table.
-                        if ((bool)pageRange.Information(wdWithInTable))
-                            pageEnd = (int)pageRange.Tables[1].Range.End;
+                        // If the page end falls inside a table, the cut moves to the end of that
+                        // table, so a section break never splits a table.
+                        dynamic endRange = doc.Range(pageEnd > 0 ? pageEnd - 1 : pageEnd, pageEnd > 0 ? pageEnd - 1 : pageEnd);
+                        if ((bool)endRange.Information(wdWithInTable))
+                            pageEnd = (int)endRange.Tables[1].Range.End;
                     }
                     catch (Exception tex) { Diag.Log("静默忽略 [WordBridge.cs:4075 不在表格里就按原位置]：" + tex.Message); }
 
