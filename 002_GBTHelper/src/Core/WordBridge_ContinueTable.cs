@@ -22,7 +22,19 @@ namespace GBTHelper.Core
                 return false;
             }
 
-            using (EditGate(app.ActiveDocument))
+            dynamic activeDoc;
+            try
+            {
+                activeDoc = app.ActiveDocument;
+            }
+            catch (Exception ex)
+            {
+                message = "表格续编号失败：" + ex.Message;
+                Diag.Log("WordBridge：" + message);
+                return false;
+            }
+
+            using (EditGate(activeDoc))
             {
                 try
                 {
