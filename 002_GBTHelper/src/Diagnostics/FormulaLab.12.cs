@@ -12,10 +12,10 @@ namespace GBTHelper.Diagnostics
         private static void BuildFormula(dynamic doc, bool display, bool numberInside)
         {
             dynamic r = doc.Range(0, 0);
-            doc.OMaths.Add(r);                                              // 空 oMath
-            // OMaths.Add returns nothing kept here, so the new equation is assumed to be the last
-            // in the collection; with 1-based indexing that is OMaths[Count].
-            dynamic om = doc.OMaths[doc.OMaths.Count];
+            dynamic omRange = doc.OMaths.Add(r);                            // 空 oMath
+            // OMaths.Add returns the range of the new equation, so the equation is taken from that
+            // range; with 1-based indexing that is OMaths[1].
+            dynamic om = omRange.OMaths[1];
             try { om.Type = 1; /* wdOMathInline */ }
             catch (Exception ex) { Diag.Log("静默忽略 [FormulaLab.cs:232 om.Type 失败]：" + ex.Message); }
 

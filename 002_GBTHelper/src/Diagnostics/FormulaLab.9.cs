@@ -46,7 +46,7 @@ namespace GBTHelper.Diagnostics
                 a.Paragraphs[1].Range.Select();
                 a.Activate();
                 dynamic sel = app.Selection;
-                dynamic om = sel.OMaths.Add(sel.Range);
+                dynamic om = sel.OMaths.Add(sel.Range).OMaths[1];
                 try
                 {
                     // Failures here are only logged, because scenario B checks just that the guard
