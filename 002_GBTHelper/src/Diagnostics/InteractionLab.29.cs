@@ -9,10 +9,10 @@ namespace GBTHelper.Diagnostics
         private static void BuildMathParagraph(dynamic doc, string formula)
         {
             dynamic range = doc.Range(0, 0);
-            doc.OMaths.Add(range);
-            // Takes the last item in OMaths as the zone just added, which holds only if the new
-            // zone is the highest-indexed one; a zone at document start may not be last.
-            dynamic om = doc.OMaths[doc.OMaths.Count];
+            dynamic addedRange = doc.OMaths.Add(range);
+            // Takes the zone from the range that Add returns, so it is the zone just added
+            // wherever it sits in the document.
+            dynamic om = addedRange.OMaths[1];
             try { om.Type = 1; } catch (Exception ex) { Diag.Log("静默忽略 [BuildMathParagraph om.Type=1]：" + ex.Message); }
             dynamic mathRange = om.Range;
             mathRange.Text = formula;
