@@ -15,9 +15,10 @@ private static void T6_CheckOnGeneratedDoc(dynamic app)
         {
             Log("==== T6 体检对生成页的口径 ====");
             dynamic doc = null;
+            GBTHelper.Core.SkeletonReport skeleton = null;
             try
             {
-var skeleton = GBTHelper.Core.SkeletonBuilder.Build(GBTHelper.Core.TemplateLibrary.All[0], out var serr);
+skeleton = GBTHelper.Core.SkeletonBuilder.Build(GBTHelper.Core.TemplateLibrary.All[0], out var serr);
                 Log("     骨架生成：页数=" + (skeleton != null ? skeleton.Pages.Count.ToString() : "?") + " err=" + (serr ?? "无"));
                 doc = app.ActiveDocument;
                 if (doc == null) { Fail("T6 取到文档", "ActiveDocument 为空"); return; }
@@ -59,9 +60,9 @@ var skeleton = GBTHelper.Core.SkeletonBuilder.Build(GBTHelper.Core.TemplateLibra
             catch (Exception ex) { Fail("T6 异常", ex.Message); }
             finally
             {
-                // Runs on every exit path, including the early returns and exceptions, so CloseDoc
-                // must accept a null document.
-                CloseDoc(doc);
+                // Runs on every exit path, including the early returns and exceptions. Only a
+                // built skeleton is closed; without one the active document is the user's and stays open.
+                if (skeleton != null) CloseDoc(doc);
             }
         }
 
