@@ -6,6 +6,7 @@ namespace Microsoft.Office.Interop.Word
     public enum WdBuiltinStyle { wdStyleNormal = -1, wdStyleHeading1 = -2, wdStyleHeading2 = -3, wdStyleHeading3 = -4, wdStyleTOC1 = -20 }
     public enum WdCellVerticalAlignment { wdCellAlignVerticalTop = 0, wdCellAlignVerticalCenter = 1, wdCellAlignVerticalBottom = 3 }
     public enum WdCollapseDirection { wdCollapseStart = 1, wdCollapseEnd = 0 }
+    public enum WdConstants { wdUndefined = 9999999 }
     public enum WdContentControlType { wdContentControlRichText = 0, wdContentControlText = 1, wdContentControlPicture = 2, wdContentControlComboBox = 3, wdContentControlDropdownList = 4, wdContentControlBuildingBlockGallery = 5, wdContentControlDate = 6, wdContentControlGroup = 7, wdContentControlCheckBox = 8 }
     public enum WdExportFormat { wdExportFormatPDF = 17, wdExportFormatXPS = 18 }
     public enum WdFieldType { wdFieldEmpty = -1, wdFieldRef = 3, wdFieldTOC = 13, wdFieldSequence = 12, wdFieldPage = 33, wdFieldNumPages = 26, wdFieldStyleRef = 66, wdFieldExpression = 34 }

@@ -39,10 +39,10 @@ namespace GBTHelper.Rules
                 if (t.FontSize > 0f)
                 {
                     float fs = (float)System.Convert.ToSingle(range.Font.Size);
-                    // Sizes of 0.4 pt or less are skipped, which covers mixed-size ranges
-                    // reporting a sentinel. Differences up to 0.5 pt are tolerated, so 10.5
+                    // Sizes of 0.4 pt or less are skipped, as is the wdUndefined value that
+                    // mixed-size ranges report. Differences up to 0.5 pt are tolerated, so 10.5
                     // against 11 passes.
-                    if (fs > 0.4f && System.Math.Abs(fs - t.FontSize) > 0.5f)
+                    if (fs > 0.4f && fs != (float)Word.WdConstants.wdUndefined && System.Math.Abs(fs - t.FontSize) > 0.5f)
                         diffs.Add(string.Format("字号 {0:0.#} 磅，应为 {1:0.#} 磅", fs, t.FontSize));
                 }
                 if (!string.IsNullOrEmpty(t.FontName))
