@@ -33,6 +33,15 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
+        public void FullCheckOfAProtectedDocumentKeepsItsProtectionWarning()
+        {
+            Word.Document doc = Ui.Run(Docs.Faulty);
+            Ui.Run(() => doc.Protect(3));
+            Ui.Click("btnFullCheck", "关闭");
+            Assert.Contains(AppState.LastReport.Warnings, w => w.Contains("当前文档处于保护状态"));
+        }
+
+        [Fact]
         public void IssueListAsksBeforeAnyCheckAndFixesTheSelectedModalWord()
         {
             Word.Document doc = Ui.Run(Docs.Faulty);

@@ -79,6 +79,7 @@ namespace GBTHelper.Rules
             engine._report.DocumentPath = WordBridge.FullName(document);
             engine._report.DocumentName = snapshot.FileName;
             engine._report.ParagraphCount = snapshot.TotalParagraphs;
+            foreach (var warning in empty.Warnings) engine._report.Warnings.Add(warning);
             ExtractCoverIdentity(snapshot, engine._report);
             engine.Execute(reporter);
             Diag.Log(string.Format("CheckEngine：快照采集 {0} ms，规则计算 {1} ms（{2} 段）",
