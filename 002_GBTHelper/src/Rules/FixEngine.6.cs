@@ -23,7 +23,8 @@ namespace GBTHelper.Rules
             // 修复只信“整段取出的文本”：这一段带着域/超链接/内容控件，范围内的可见字符
             // 不在 doc.Content 里，按偏移切等于没切。规则照旧用 CleanParagraphText，
             // 所以体检说找得到，这里也得真能动手改——碰不准就不动，和改写降级同一个原则。
-            var paragraphText = WordBridge.CleanParagraphText((string)WordBridge.GetParagraphText((dynamic)doc, number));
+            var rawText = (string)WordBridge.GetParagraphText((dynamic)doc, number);
+            var paragraphText = WordBridge.CleanParagraphText(rawText);
             // Leading whitespace is counted by hand because the symbol must be the first
             // non-whitespace character.
             var lead = 0;
@@ -35,6 +36,9 @@ namespace GBTHelper.Rules
             // is 4, and the four characters "  • " are removed.
             var cut = lead + symbol.Length;
             while (cut < paragraphText.Length && char.IsWhiteSpace(paragraphText[cut])) cut++;
+            if (WordBridge.HasInlineStructures((dynamic)doc, number) || rawText == null || rawText.Length < cut
+                || !string.Equals(rawText.Substring(0, cut), paragraphText.Substring(0, cut), StringComparison.Ordinal))
+                return FixOutcome.Fail("该段含域/超链接/内容控件，请手工删除列项符号");
 
             // 不经 doc.Range(偏移)：从这一段的范围起点收起，再把结尾移到符号及其后空白之后删掉。
             string para = Snapshot((dynamic)doc, number);
