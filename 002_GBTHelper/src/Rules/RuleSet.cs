@@ -175,7 +175,9 @@ namespace GBTHelper.Rules
             // throws, nothing is cached and the next call retries.
             if (_embeddedCache != null) return _embeddedCache;
             var set = new RuleSet { SourcePath = "（内嵌默认）" };
-            set.ParseInto(EmbeddedResources.ReadText(FileName));
+            GbtSpec previousSpec = GbtSpec.Current;
+            try { set.ParseInto(EmbeddedResources.ReadText(FileName)); }
+            finally { GbtSpec.Current = previousSpec; }
             _embeddedCache = set;
             return set;
         }
