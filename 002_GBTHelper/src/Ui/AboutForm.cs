@@ -260,7 +260,7 @@ namespace GBTHelper.Ui
                 Font = new Font("Microsoft YaHei UI", 9.5f),
                 ForeColor = System.Drawing.Color.FromArgb(70, 76, 88),
                 Padding = new Padding(12, 8, 12, 8),
-                MaximumSize = new Size(ContentWidth, 0), // 限宽，防止撑宽面板
+                MaximumSize = new Size(ContentWidth - 164, 0), // 限宽，防止撑宽面板
                 AutoSize = true,
                 Margin = new Padding(0, 0, 0, 16),
             });
