@@ -47,6 +47,15 @@ namespace GBTHelper.Ui
                 return null;
             }
 
+            if (_report == null)
+            {
+                MessageBox.Show(this,
+                    "暂无体检结果。\r\n\r\n请先执行「全文体检」，再回来重试。",
+                    "GBTHelper — 暂无体检结果",
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return null;
+            }
+
             // Both path and name are passed: a document that was never saved has an empty
             // DocumentPath, so it can only be matched by name. The message below switches to the
             // name for the same reason.
@@ -197,6 +206,7 @@ namespace GBTHelper.Ui
             _split.Orientation = Orientation.Horizontal;
             _split.Dock = DockStyle.Fill;
             _split.SplitterWidth = 6;
+            _split.Size = ClientSize;     // 先给出足够的尺寸，下面的最小高度才放得下
             _split.Panel1MinSize = 160;   // 清单表格：工具条 + 至少几行
             _split.Panel2MinSize = 120;   // 详情框：标题 + 至少几行
             // 窗口增大时多给表格、详情框保持大小。
