@@ -317,14 +317,25 @@ namespace GBTHelper.Ui
 
         private void ExtractTemplates()
         {
-            // No try block here, so an exception from EnsureAll propagates out of the click
+            // An exception from EnsureAll is reported in a message box instead of leaving the click
             // handler.
-            int n = TemplateLibrary.EnsureAll();
-            MessageBox.Show(this,
-                "已释放 " + n + " 个模板到：\r\n" + AppPaths.TemplateDir,
-                "GBTHelper — 模板",
-                MessageBoxButtons.OK,
-                MessageBoxIcon.Information);
+            try
+            {
+                int n = TemplateLibrary.EnsureAll();
+                MessageBox.Show(this,
+                    "已释放 " + n + " 个模板到：\r\n" + AppPaths.TemplateDir,
+                    "GBTHelper — 模板",
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Information);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this,
+                    "释放模板失败：" + ex.Message,
+                    "GBTHelper — 模板",
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+            }
         }
 
         private static void OpenPath(string path)
