@@ -4,9 +4,9 @@ using GBTHelper.Core;
 namespace GBTHelper.Diagnostics {
     internal static partial class InteractionLab {
         
-        private sealed partial class dx
+        private sealed partial class LabButtonContext
         {
-            internal string azz()
+            internal string InsertNumberedFormula()
             {
                 // EndKey(6) moves the selection to the document end, so the sample formula is
                 // always appended after existing content.
@@ -28,7 +28,7 @@ namespace GBTHelper.Diagnostics {
                 return "✔ 域数 " + num + "：" + anr;
             }
 
-            internal string baa()
+            internal string InsertEndLineAtEnd()
             {
                 app.Selection.EndKey(6);
                 string anr = null;

@@ -4,13 +4,13 @@ namespace GBTHelper.Diagnostics
 {
     internal static partial class InteractionLab
     {
-        private sealed partial class dx
+        private sealed partial class LabButtonContext
         {
             /// <summary>
             /// Jumps to the document's end first, so the table lands there rather than at the
             /// cursor.
             /// </summary>
-            internal string bab()
+            internal string AddSampleTable()
             {
                 ((dynamic)app).Selection.EndKey(6);
                 dynamic val = ((dynamic)doc).Tables.Add(((dynamic)app).Selection.Range, 3, 3);

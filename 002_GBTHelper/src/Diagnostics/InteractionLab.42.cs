@@ -5,7 +5,7 @@ namespace GBTHelper.Diagnostics
 {
     internal static partial class InteractionLab
     {
-        private sealed partial class dx
+        private sealed partial class LabButtonContext
         {
             // ---- 按钮 1：切续表 ----
             internal string RunSplit()

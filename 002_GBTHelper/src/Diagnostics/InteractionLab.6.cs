@@ -60,17 +60,17 @@ namespace GBTHelper.Diagnostics
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 公式编号 ====");
-            Fn(report, "正文里插公式并编号（自动）", () => new dx().azz());
+            Fn(report, "正文里插公式并编号（自动）", () => new LabButtonContext().InsertNumberedFormula());
             Fn(report, "更新公式引用", () => (WordBridge.UpdateFormulaReferences(out var m)
                 ? "✔ " : "✗ ") + m);
             Fn(report, "插入式中说明", () => (WordBridge.InsertShizhong(out var m)
                 ? "✔ " : "✗ ") + m);
 
             report.AppendLine("[func] ==== 终结线 ====");
-            Fn(report, "在文末插终结线", () => new dx().baa());
+            Fn(report, "在文末插终结线", () => new LabButtonContext().InsertEndLineAtEnd());
 
             report.AppendLine("[func] ==== 表格 ====");
-            Fn(report, "造一张 3×3 表", () => new dx().bab());
+            Fn(report, "造一张 3×3 表", () => new LabButtonContext().AddSampleTable());
             // Each insert's result is discarded, so this step reports success whenever no
             // exception escapes; the a→b→c lettering has to be checked in the saved document.
             Fn(report, "新建表连插 3 次脚注（应 a→b→c，且字母不重复）", () =>
@@ -81,7 +81,7 @@ namespace GBTHelper.Diagnostics
             });
             Fn(report, "表格续（自动编号）", () => (WordBridge.ContinueTableCaption(out var m)
                 ? "✔ " : "✗ ") + m);
-            Fn(report, "拆分表格", () => new dx().RunSplit());
+            Fn(report, "拆分表格", () => new LabButtonContext().RunSplit());
             Fn(report, "插入表格脚注（第 1 次 → a)）", () =>
                 (WordBridge.InsertTableFootnote(out var m)
                     ? "✔ " : "✗ ") + m);

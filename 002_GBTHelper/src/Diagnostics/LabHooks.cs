@@ -10,10 +10,10 @@ namespace GBTHelper.Diagnostics
 {
     internal static partial class InteractionLab
     {
-        private static int _st(dynamic doc) { return Convert.ToInt32(doc.Sections.Count); }
+        private static int SectionCountOf(dynamic doc) { return Convert.ToInt32(doc.Sections.Count); }
 
         /// <summary>实验室按钮的执行环境：宿主与当前文档。</summary>
-        private sealed partial class dx
+        private sealed partial class LabButtonContext
         {
             internal dynamic app = WordBridge.Application;
             internal dynamic doc = WordBridge.ActiveDocument();
