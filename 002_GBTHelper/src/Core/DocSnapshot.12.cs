@@ -1,8 +1,0 @@
-using GBTHelper.Core;
-
-namespace GBTHelper.Core
-{
-    internal sealed partial class DocSnapshot
-    {
-    }
-}
