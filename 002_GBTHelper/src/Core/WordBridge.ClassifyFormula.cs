@@ -22,7 +22,7 @@ namespace GBTHelper.Core
                 }
                 try
                 {
-                    int n = (int)(Convert.ToInt32(range.InlineShapes.Count));
+                    int n = Convert.ToInt32(range.InlineShapes.Count);
                     for (int i = 1; i <= n; i++)
                     {
                         var sh = range.InlineShapes[i];
@@ -42,7 +42,7 @@ namespace GBTHelper.Core
                 }
                 try
                 {
-                    int n = (int)(Convert.ToInt32(range.Fields.Count));
+                    int n = Convert.ToInt32(range.Fields.Count);
                     for (int i = 1; i <= n; i++)
                     {
                         var f = range.Fields[i];

@@ -21,8 +21,7 @@ namespace GBTHelper.Core
             {
                 // Word paragraph indexes are 1-based; an out-of-range number throws and ends in
                 // the catch.
-                object para = doc.Paragraphs[paragraphNumber];
-                dynamic paragraph = para;
+                dynamic paragraph = doc.Paragraphs[paragraphNumber];
                 int start = Convert.ToInt32(paragraph.Range.Start);
                 int end = Convert.ToInt32(paragraph.Range.End);
                 // Counted before the delete so the log shows how the restore changed the paragraph

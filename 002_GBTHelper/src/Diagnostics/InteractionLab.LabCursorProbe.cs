@@ -21,7 +21,7 @@ namespace GBTHelper.Diagnostics
                 app.Selection.SetRange(anchor, anchor);
                 for (int i = 1; i <= 3; i++)
                 {
-                    int before = (int)Convert.ToInt32(app.Selection.Start);
+                    int before = Convert.ToInt32(app.Selection.Start);
                     int paraBefore = CurrentParagraphIndex(app, doc);
                     string cap;
                     bool ok = WordBridge.InsertFormulaNumber(out cap);

@@ -20,7 +20,7 @@ namespace GBTHelper.Diagnostics {
             try {
                 // Word paragraphs are numbered from 1; if the range before start spans 2
                 // paragraphs, paraNo becomes 3.
-                int paraNo = (int)(Convert.ToInt32(doc.Range(0, start).Paragraphs.Count) + 1);
+                int paraNo = Convert.ToInt32(doc.Range(0, start).Paragraphs.Count) + 1;
                 return (int)Convert.ToInt32(doc.Paragraphs[paraNo].Range.OMaths.Count);
             } catch { return -1; }
         }

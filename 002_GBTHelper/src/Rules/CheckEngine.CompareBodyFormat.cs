@@ -26,7 +26,7 @@ namespace GBTHelper.Rules
                 AddDiffPt(diffs, (float)System.Convert.ToSingle(fmt.FirstLineIndent), t.FirstLineIndent, "首行缩进");
                 AddDiffPt(diffs, (float)System.Convert.ToSingle(fmt.SpaceBefore), t.SpaceBefore, "段前");
                 AddDiffPt(diffs, (float)System.Convert.ToSingle(fmt.SpaceAfter), t.SpaceAfter, "段后");
-                int rule = (int)System.Convert.ToInt32(fmt.LineSpacingRule);
+                int rule = System.Convert.ToInt32(fmt.LineSpacingRule);
                 // A negative target rule means any line spacing rule is accepted. The spacing
                 // value is compared only when the rules agree and the rule is 3 or 4
                 // (wdLineSpaceAtLeast or wdLineSpaceExactly), the rules that carry a point value.
@@ -38,7 +38,7 @@ namespace GBTHelper.Rules
                     diffs.Add("对齐方式与标准正文不同");
                 if (t.FontSize > 0f)
                 {
-                    float fs = (float)System.Convert.ToSingle(range.Font.Size);
+                    float fs = System.Convert.ToSingle(range.Font.Size);
                     // Sizes of 0.4 pt or less are skipped, as is the wdUndefined value that
                     // mixed-size ranges report. Differences up to 0.5 pt are tolerated, so 10.5
                     // against 11 passes.
@@ -47,7 +47,7 @@ namespace GBTHelper.Rules
                 }
                 if (!string.IsNullOrEmpty(t.FontName))
                 {
-                    string cn = (string)System.Convert.ToString(range.Font.NameFarEast);
+                    string cn = System.Convert.ToString(range.Font.NameFarEast);
                     // Falls back to the Latin font name when the Far East name is empty. The name
                     // comparison is ordinal, so case must match.
                     if (string.IsNullOrEmpty(cn)) cn = (string)System.Convert.ToString(range.Font.Name);
