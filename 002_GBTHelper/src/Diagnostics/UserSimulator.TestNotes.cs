@@ -12,7 +12,7 @@ namespace GBTHelper.Diagnostics
     /// </summary>
     internal static partial class UserSimulator
     {
-        #region §3-8 注/表注/图注/题注/附注/置行下框线/前附表
+        #region 注/表注/图注/题注/附注/置行下框线/前附表
 
         /// <summary>
         /// Adds three sample paragraphs for each of the four note styles at the document end,

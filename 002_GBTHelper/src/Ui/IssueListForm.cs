@@ -9,7 +9,7 @@ using GBTHelper.Rules;
 namespace GBTHelper.Ui
 {
     /// <summary>
-    /// GB/T 标准研读助手 —— 修改意见清单窗口（规格 §2）。
+    /// GB/T 标准研读助手 —— 修改意见清单窗口。
     /// </summary>
     internal sealed class IssueListForm : Form
     {
@@ -202,7 +202,7 @@ namespace GBTHelper.Ui
             _banner.Visible = report_only_view;
 
             // SplitContainer 取代旧版硬写死的两段坐标：窗口/分辨率/缩放任意变化
-            // 都还是同一套布局，用户也可以自己拖动上下两块的分割线（规格 §2）。
+            // 都还是同一套布局，用户也可以自己拖动上下两块的分割线。
             _split.Orientation = Orientation.Horizontal;
             _split.Dock = DockStyle.Fill;
             _split.SplitterWidth = 6;
@@ -645,7 +645,7 @@ namespace GBTHelper.Ui
             }
 
             // 体检被中止时，这份清单对应的是一份不完整的体检 —— 绝对不能拿它去动文档
-            // （规格 §2.4：Busy 只挡体检、不挡执行；这一条在 UI 层补上）。
+            // （Busy 只挡体检、不挡执行；这一条在 UI 层补上）。
             if (_report != null && _report.Cancelled)
             {
                 MessageBox.Show(this,
@@ -662,7 +662,7 @@ namespace GBTHelper.Ui
                 return;
             }
 
-            // 用户现在指着的这份文档，能动手的问题也只能从它身上动（规格 §2.4）；
+            // 用户现在指着的这份文档，能动手的问题也只能从它身上动；
             // “当前文档不是报告里那一份”就明确拒绝，不猜、不报已修复。
             dynamic doc = TargetDocument();
             if (doc == null) return;
@@ -749,7 +749,7 @@ namespace GBTHelper.Ui
         }
 
         /// <summary>
-        /// 清除改动标记：把插件染过色的文字还原成自动颜色，让用户定稿前逐处复核（规格 §2.7）。
+        /// 清除改动标记：把插件染过色的文字还原成自动颜色，让用户定稿前逐处复核。
         /// 只认「标记色」这一种颜色；用户自己用别的颜色写的字不会被动到，但同色的是按色清除，
         /// 所以先确认一次，免得把用户自己用同色标过的重点一并清掉。
         /// </summary>
@@ -762,7 +762,7 @@ namespace GBTHelper.Ui
                 return;
             }
 
-            // 用户现在指着的这份文档，只清它身上的标记（规格 §2.4）
+            // 用户现在指着的这份文档，只清它身上的标记
             dynamic doc = TargetDocument();
             if (doc == null) return;
 
@@ -825,7 +825,7 @@ namespace GBTHelper.Ui
                 return;
             }
 
-            // 体检被中止时整份结果都是不完整的，不允许用它去自动修复（规格 §2.4）。
+            // 体检被中止时整份结果都是不完整的，不允许用它去自动修复。
             if (_report != null && _report.Cancelled)
             {
                 MessageBox.Show(this,
@@ -834,7 +834,7 @@ namespace GBTHelper.Ui
                 return;
             }
 
-            // 用户现在指着的这份文档，只改它身上的问题（规格 §2.4）
+            // 用户现在指着的这份文档，只改它身上的问题
             dynamic doc = TargetDocument();
             if (doc == null) return;
 
@@ -939,7 +939,7 @@ namespace GBTHelper.Ui
                 return;
             }
 
-            // 默认文件名 = 与本次体检文档关联的规范名（规格 §2.5.1）
+            // 默认文件名 = 与本次体检文档关联的规范名
             string suggest = GBTHelper.Core.ExportNaming.Build(_report.FileName, "修改意见表", ".docx");
 
             string title, creator, department, dir;
@@ -972,7 +972,7 @@ namespace GBTHelper.Ui
                 MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        /// <summary>把生成的意见表直接打开（规格 §2.5.1）。</summary>
+        /// <summary>把生成的意见表直接打开。</summary>
         private void TryOpenReport(string path)
         {
             try
