@@ -63,12 +63,12 @@ namespace GBTHelper
                     string sty = WordBridge.GetParagraphStyle(doc, i);
                     // A paragraph is marked with a backtick when it still contains the placeholder
                     // prefix; matching is ordinal, so only exact characters count.
-                    bool flag = t.IndexOf("[请按实际情况修改", StringComparison.Ordinal) >= 0;
+                    bool hasPlaceholder = t.IndexOf("[请按实际情况修改", StringComparison.Ordinal) >= 0;
                     // Paragraph indexes are 1-based, as in Word's Paragraphs collection. The index
                     // is printed right-aligned in 3 columns and the style left-aligned in 26, so
                     // paragraph 7 with style "Heading 1" prints as "  7 | Heading 1
                     // | " followed by the text.
-                    sb.AppendLine($"{i,3} | {sty,-26} | {(flag ? "` " : "  ")}{t}");
+                    sb.AppendLine($"{i,3} | {sty,-26} | {(hasPlaceholder ? "` " : "  ")}{t}");
                 }
                 // The listing is written as UTF-8 with a byte-order mark.
                 File.WriteAllText(txt, sb.ToString(), new UTF8Encoding(true));

@@ -10,48 +10,48 @@ namespace GBTHelper.Core
     {
         private static object EnsureCaptionListTemplate(object doc, string listKey, string prefix, string annexLetter)
         {
-            bool flag = string.IsNullOrEmpty(annexLetter);
+            bool noAnnex = string.IsNullOrEmpty(annexLetter);
             // With an annex letter, the template name gets a suffix, so each annex has its own
             // list: listKey "Fig" and annex "A" give "Fig-A". With no annex letter, the name is
             // listKey alone.
-            string text = ((!flag) ? (listKey + "-" + annexLetter) : listKey);
+            string templateName = ((!noAnnex) ? (listKey + "-" + annexLetter) : listKey);
             // The annex letter and a dot go into the caption prefix: prefix "Fig" and annex "A"
             // give "FigA.", so captions read "FigA.1".
-            string category = ((!flag) ? (prefix + annexLetter + ".") : prefix);
+            string category = ((!noAnnex) ? (prefix + annexLetter + ".") : prefix);
             try
             {
-                dynamic listLevels = null;
-                dynamic val = ((dynamic)doc).ListTemplates;
-                int num = (int)val.Count;
-                int num2 = 1;
-                while (num2 <= num)
+                dynamic listTemplate = null;
+                dynamic templates = ((dynamic)doc).ListTemplates;
+                int count = (int)templates.Count;
+                int index = 1;
+                while (index <= count)
                 {
                     try
                     {
                         // A template whose Name cannot be read is skipped instead of stopping the
                         // search.
-                        if (string.Equals(Convert.ToString(val[num2].Name), text, StringComparison.Ordinal))
+                        if (string.Equals(Convert.ToString(templates[index].Name), templateName, StringComparison.Ordinal))
                         {
-                            return val[num2];
+                            return templates[index];
                         }
                     }
                     catch
                     {
                     }
-                    num2 = checked(num2 + 1);
+                    index = checked(index + 1);
                 }
                 // A new template is created only when no template already has this exact,
                 // case-sensitive name.
-                listLevels = val.Add(true, text);
-                dynamic level = listLevels.ListLevels[1];
+                listTemplate = templates.Add(true, templateName);
+                dynamic level = listTemplate.ListLevels[1];
                 // "%1" is replaced by the level's number, followed by an ideographic space.
                 level.NumberFormat = category + "%1\u3000";
                 level.NumberStyle = 0;
                 level.NumberPosition = 0;
                 level.TextPosition = 0;
                 level.TrailingCharacter = 2;
-                Diag.Log("WordBridge：已新建编号列表「" + text + "」（" + category + "%1）");
-                return listLevels;
+                Diag.Log("WordBridge：已新建编号列表「" + templateName + "」（" + category + "%1）");
+                return listTemplate;
             }
             catch (Exception ex)
             {

@@ -9,19 +9,19 @@ namespace GBTHelper.Core
         private static object FindCoverPublisherTable(object doc)
         {
             object result = null;
-            int num = (int)((dynamic)doc).Tables.Count;
+            int count = (int)((dynamic)doc).Tables.Count;
             // Word collections are 1-based, so this runs from 1 through Count inclusive.
-            for (int i = 1; i <= num; i++)
+            for (int i = 1; i <= count; i++)
             {
                 // A table that throws is skipped, and the scan goes on.
                 try
                 {
-                    object obj = ((dynamic)doc).Tables[i];
-                    if ((int)((dynamic)obj).Range.Information(2) == 1)
+                    object candidate = ((dynamic)doc).Tables[i];
+                    if ((int)((dynamic)candidate).Range.Information(2) == 1)
                     {
                         // A later match overwrites an earlier one, so the last matching table is
                         // returned.
-                        result = obj;
+                        result = candidate;
                     }
                 }
                 catch

@@ -53,10 +53,10 @@ namespace GBTHelper.Core
 			// continuation style makes the slot usable; an empty paragraph always does.
 			if (!Patterns.TableCaption.IsMatch(text) && !IsContinuationCaption(text))
 			{
-				string text2 = GetParagraphStyleName((dynamic)doc, paragraphIndex) ?? string.Empty;
-				if (text2.IndexOf("表标题", StringComparison.Ordinal) < 0 && text2.IndexOf("表题", StringComparison.Ordinal) < 0)
+				string styleName = GetParagraphStyleName((dynamic)doc, paragraphIndex) ?? string.Empty;
+				if (styleName.IndexOf("表标题", StringComparison.Ordinal) < 0 && styleName.IndexOf("表题", StringComparison.Ordinal) < 0)
 				{
-					return text2 == "GBalritro_表格续";
+					return styleName == "GBalritro_表格续";
 				}
 				return true;
 			}
@@ -108,15 +108,15 @@ namespace GBTHelper.Core
 			{
 				return string.Empty;
 			}
-			string text2 = text.Trim();
-			Match match = Patterns.TableCaption.Match(text2);
+			string trimmed = text.Trim();
+			Match match = Patterns.TableCaption.Match(trimmed);
 			if (match.Success)
 			{
-				text2 = match.Groups["title"].Value.Trim();
+				trimmed = match.Groups["title"].Value.Trim();
 			}
 			// Strips a trailing continuation marker in either full-width or ASCII brackets, e.g.
 			// "数据（续）" becomes "数据".
-			return Regex.Replace(text2, "[（(]续[）)]\\s*$", string.Empty).Trim();
+			return Regex.Replace(trimmed, "[（(]续[）)]\\s*$", string.Empty).Trim();
 		}
 	}
 }

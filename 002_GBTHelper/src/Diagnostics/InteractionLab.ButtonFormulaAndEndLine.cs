@@ -15,24 +15,24 @@ namespace GBTHelper.Diagnostics {
                 selection.TypeParagraph();
                 selection.OMaths.Add(selection.Range);
                 selection.TypeText("x+1");
-                string anr;
-                bool flag = WordBridge.InsertFormulaNumber(out anr);
+                string reply;
+                bool numbered = WordBridge.InsertFormulaNumber(out reply);
                 // Fields are counted after numbering, so the reported count includes any field the
                 // number insertion added.
-                int num = Convert.ToInt32(doc.Fields.Count);
-                if (!flag)
+                int fieldCount = Convert.ToInt32(doc.Fields.Count);
+                if (!numbered)
                 {
-                    // On failure anr carries the error text.
-                    return "✗ " + anr;
+                    // On failure reply carries the error text.
+                    return "✗ " + reply;
                 }
-                return "✔ 域数 " + num + "：" + anr;
+                return "✔ 域数 " + fieldCount + "：" + reply;
             }
 
             internal string InsertEndLineAtEnd()
             {
                 app.Selection.EndKey(6);
-                string anr = null;
-                return (WordBridge.InsertEndLine(doc, out anr) ? "✔ " : "✗ ") + anr;
+                string reply = null;
+                return (WordBridge.InsertEndLine(doc, out reply) ? "✔ " : "✗ ") + reply;
             }
         }
     }

@@ -13,14 +13,14 @@ namespace GBTHelper.Diagnostics
             internal string AddSampleTable()
             {
                 ((dynamic)app).Selection.EndKey(6);
-                dynamic val = ((dynamic)doc).Tables.Add(((dynamic)app).Selection.Range, 3, 3);
+                dynamic sampleTable = ((dynamic)doc).Tables.Add(((dynamic)app).Selection.Range, 3, 3);
                 // Word cell indexes are 1-based, so both loops run 1 to 3.
                 for (int i = 1; i <= 3; i++)
                 {
                     for (int j = 1; j <= 3; j++)
                     {
-                        dynamic val2 = val.Cell(i, j);
-                        val2.Range.Text = "单元格" + i.ToString() + j.ToString();
+                        dynamic tableCell = sampleTable.Cell(i, j);
+                        tableCell.Range.Text = "单元格" + i.ToString() + j.ToString();
                     }
                 }
                 return "✔ 表数 " + Convert.ToInt32(((dynamic)doc).Tables.Count);
