@@ -484,10 +484,11 @@ namespace GBTHelper.Setup
             string manifestPath = Path.Combine(o.InstallDir, "GBTHelper.vsto");
             string manifestUri = new Uri(manifestPath).AbsoluteUri;
             string manifestValue = manifestUri + "|vstolocal";
+            RegistryKey hive = o.PerUser ? Registry.CurrentUser : Registry.LocalMachine;
 
             try
             {
-                using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\Word\Addins\GBTHelper"))
+                using (RegistryKey k = hive.CreateSubKey(@"Software\Microsoft\Office\Word\Addins\GBTHelper"))
                 {
                     if (k == null) throw new InvalidOperationException(@"无法创建注册表项：Software\Microsoft\Office\Word\Addins\GBTHelper");
                     k.SetValue("FriendlyName", "GB/T 1.1 标准编写助手", RegistryValueKind.String);
@@ -590,7 +591,7 @@ namespace GBTHelper.Setup
 
             // ---------------------------------------------------------------- 7 自检
             say(7, StepState.Running, "正在自检…");
-            result.Problems = SelfCheck(o.InstallDir, out result.Summary);
+            result.Problems = SelfCheck(o.InstallDir, hive, out result.Summary);
             if (warns != null)
             {
                 result.Problems++;
@@ -887,7 +888,7 @@ namespace GBTHelper.Setup
                     catch { }
                 }
 
-                using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GBTHelper"))
+                using (RegistryKey k = (o.PerUser ? Registry.CurrentUser : Registry.LocalMachine).CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GBTHelper"))
                 {
                     if (k == null) return;
                     k.SetValue("DisplayName", "GB/T 1.1 标准编写助手", RegistryValueKind.String);
@@ -912,7 +913,7 @@ namespace GBTHelper.Setup
 
         // ==================================================================== 自检
 
-        private static int SelfCheck(string installDir, out string summary)
+        private static int SelfCheck(string installDir, RegistryKey hive, out string summary)
         {
             int problems = 0;
             var lines = new List<string>();
@@ -933,7 +934,7 @@ namespace GBTHelper.Setup
             string manifest = null;
             try
             {
-                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\GBTHelper"))
+                using (RegistryKey k = hive.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\GBTHelper"))
                     manifest = k == null ? null : k.GetValue("Manifest") as string;
             }
             catch { }
@@ -959,7 +960,7 @@ namespace GBTHelper.Setup
             int lb = 0;
             try
             {
-                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\GBTHelper"))
+                using (RegistryKey k = hive.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\GBTHelper"))
                 {
                     object o = k == null ? null : k.GetValue("LoadBehavior");
                     if (o != null) lb = Convert.ToInt32(o);
@@ -1220,7 +1221,8 @@ namespace GBTHelper.Setup
             say(0, StepState.Running, "正在删除加载项注册…");
             try
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\Word\Addins\GBTHelper", false);
+                foreach (RegistryKey hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
+                    hive.DeleteSubKeyTree(@"Software\Microsoft\Office\Word\Addins\GBTHelper", false);
                 Log.Ok(@"已删除加载项注册项：Software\Microsoft\Office\Word\Addins\GBTHelper");
             }
             catch (Exception ex) { Log.Warn("删除加载项注册项失败：" + ex.Message); }
@@ -1335,7 +1337,7 @@ namespace GBTHelper.Setup
             say(3, StepState.Done, filesGone ? "已删除" : "未删干净（重启后自动清理）");
 
             say(4, StepState.Running, "正在删除卸载项…");
-            try { Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GBTHelper", false); Log.Ok("已删除「程序和功能」卸载项"); }
+            try { foreach (RegistryKey hive in new[] { Registry.CurrentUser, Registry.LocalMachine }) hive.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\GBTHelper", false); Log.Ok("已删除「程序和功能」卸载项"); }
             catch { }
             say(4, StepState.Done, "已删除");
 

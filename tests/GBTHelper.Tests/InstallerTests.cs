@@ -72,6 +72,25 @@ namespace GBTHelper.Tests
         }
 
         [Fact]
+        public void AllUsersInstallRegistersForTheMachineAndUninstallRemovesIt()
+        {
+            string dir = Path.Combine(Env.Temp("allusers"), "GBTHelper");
+            var log = new List<string>();
+            Log.Line += log.Add;
+            try { Engine.Install(new InstallOptions { InstallDir = dir, PerUser = false, AutoDownloadRuntime = false, AutoStartWord = false }, null, () => false); }
+            finally { Log.Line -= log.Add; }
+            Func<string, string, object> machine = (key, name) => { using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key)) return k == null ? null : k.GetValue(name); };
+            Assert.Equal(new Uri(Path.Combine(dir, "GBTHelper.vsto")).AbsoluteUri + "|vstolocal", machine(AddinKey, "Manifest"));
+            Assert.Equal(dir, machine(UninstallKey, "InstallLocation"));
+            Assert.Null(Value(AddinKey, "Manifest"));
+            Assert.Contains(log, l => l.Contains("注册表指向的清单存在"));
+
+            Engine.Uninstall(dir, false, null, () => false);
+            Assert.Null(machine(AddinKey, "Manifest"));
+            Assert.Null(machine(UninstallKey, "InstallLocation"));
+        }
+
+        [Fact]
         public void SelfTestVerifiesThePayloadAndItsSignedManifest()
         {
             string report = Path.Combine(Env.Temp("selftest"), "report.txt");
