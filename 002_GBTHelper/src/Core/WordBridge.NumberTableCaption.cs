@@ -20,6 +20,11 @@ namespace GBTHelper.Core
                 message = "无法访问 " + HostName + "。";
                 return false;
             }
+            if ((int)app.Documents.Count == 0)
+            {
+                message = "请先打开一个文档。";
+                return false;
+            }
 
             using (UndoScope.Begin("表编号"))
             using (EditGate(app.ActiveDocument))
