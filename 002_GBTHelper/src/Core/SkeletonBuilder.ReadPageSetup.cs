@@ -10,13 +10,13 @@ namespace GBTHelper.Core
             {
                 // Word section indexes start at 1, so this reads only the first section's layout.
                 dynamic ps = ((dynamic)doc).Sections[1].PageSetup;
-                // Nine slots in fixed order; slots 2-5 are always zero here, and orientation is
-                // stored as a float in the last slot.
+                // Nine slots in the fixed order ApplyCoverPageSetup reads; orientation is stored as
+                // a float in the last slot.
                 return new float[]
                 {
                     Convert.ToSingle(ps.PageWidth), Convert.ToSingle(ps.PageHeight),
-                    0f, 0f,
-                    0f, 0f,
+                    Convert.ToSingle(ps.TopMargin), Convert.ToSingle(ps.BottomMargin),
+                    Convert.ToSingle(ps.LeftMargin), Convert.ToSingle(ps.RightMargin),
                     Convert.ToSingle(ps.HeaderDistance), Convert.ToSingle(ps.FooterDistance),
                     Convert.ToSingle(ps.Orientation)
                 };
