@@ -16,9 +16,11 @@ namespace GBTHelper.Diagnostics
                 // least one.
                 if (docCount > Math.Max(baseDocs, 1))
                 {
-                    // Walk from the last index down so that closing a document does not shift the
-                    // indexes of the ones still to visit.
-                    for (int i = docCount; i >= 1; i--)
+                    // Word lists the newest document first, so the first (docCount - baseline)
+                    // indexes hold the documents opened since the baseline was counted; those open
+                    // before it are never touched. Walk down so that closing a document does not
+                    // shift the indexes of the ones still to visit.
+                    for (int i = docCount - Math.Max(baseDocs, 1); i >= 1; i--)
                     {
                         dynamic candidate = wordApp.Documents[i];
                         bool shouldClose = false;
