@@ -18,9 +18,9 @@ namespace GBTHelper.Tests
 
         public InstallerTests() { Env.Init(); }
 
-        private static object Value(string key, string name)
+        private static object Value(string key, string name, RegistryKey root = null)
         {
-            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(key)) return k == null ? null : k.GetValue(name);
+            using (RegistryKey k = (root ?? Registry.CurrentUser).OpenSubKey(key)) return k == null ? null : k.GetValue(name);
         }
 
         private static int Main(params string[] args)
@@ -79,15 +79,14 @@ namespace GBTHelper.Tests
             Log.Line += log.Add;
             try { Engine.Install(new InstallOptions { InstallDir = dir, PerUser = false, AutoDownloadRuntime = false, AutoStartWord = false }, null, () => false); }
             finally { Log.Line -= log.Add; }
-            Func<string, string, object> machine = (key, name) => { using (RegistryKey k = Registry.LocalMachine.OpenSubKey(key)) return k == null ? null : k.GetValue(name); };
-            Assert.Equal(new Uri(Path.Combine(dir, "GBTHelper.vsto")).AbsoluteUri + "|vstolocal", machine(AddinKey, "Manifest"));
-            Assert.Equal(dir, machine(UninstallKey, "InstallLocation"));
+            Assert.Equal(new Uri(Path.Combine(dir, "GBTHelper.vsto")).AbsoluteUri + "|vstolocal", Value(AddinKey, "Manifest", Registry.LocalMachine));
+            Assert.Equal(dir, Value(UninstallKey, "InstallLocation", Registry.LocalMachine));
             Assert.Null(Value(AddinKey, "Manifest"));
             Assert.Contains(log, l => l.Contains("注册表指向的清单存在"));
 
             Engine.Uninstall(dir, false, null, () => false);
-            Assert.Null(machine(AddinKey, "Manifest"));
-            Assert.Null(machine(UninstallKey, "InstallLocation"));
+            Assert.Null(Value(AddinKey, "Manifest", Registry.LocalMachine));
+            Assert.Null(Value(UninstallKey, "InstallLocation", Registry.LocalMachine));
         }
 
         [Fact]
